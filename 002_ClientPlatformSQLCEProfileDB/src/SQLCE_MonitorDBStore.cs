@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Data.SqlServerCe;
-using ClientPlatform.MonitorProfile;
 using CL3EventAggregator;
 using CL3EventAggregator.Events;
 using System.Linq;
