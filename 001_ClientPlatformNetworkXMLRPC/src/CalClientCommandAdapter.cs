@@ -2,7 +2,6 @@ namespace ClientPlatform.Network_XMLRPC
 {
     using System.Collections.Generic;
     using System.Threading;
-    using Rec2020_HLGtoSDRConverter;
     using System;
 
     /// <summary>

@@ -2,7 +2,6 @@ namespace ClientPlatform.Network_XMLRPC
 {
     using System;
     using CookComputing.XmlRpc;
-    using Rec2020_HLGtoSDRConverter;
 
     public static class PatternFromXML
     {
