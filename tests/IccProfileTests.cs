@@ -9,15 +9,15 @@ namespace CalClient.Tests
 {
     public class IccProfileTests
     {
-        private static uint U32(byte[] b, int at) { return (uint)(b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3]); }
+        internal static uint U32(byte[] b, int at) { return (uint)(b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3]); }
         private static ushort U16(byte[] b, int at) { return (ushort)(b[at] << 8 | b[at + 1]); }
-        private static double S15(byte[] b, int at) { return (int)U32(b, at) / 65536.0; }
+        internal static double S15(byte[] b, int at) { return (int)U32(b, at) / 65536.0; }
         private static string Sig(byte[] b, int at) { return Encoding.ASCII.GetString(b, at, 4); }
 
         /// <summary>
         /// Offset of the tag with this signature, after checking the whole tag table.
         /// </summary>
-        private static int Tag(byte[] b, string signature)
+        internal static int Tag(byte[] b, string signature)
         {
             int count = (int)U32(b, 128);
             int found = -1;

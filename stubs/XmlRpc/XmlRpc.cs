@@ -73,13 +73,13 @@ namespace CookComputing.XmlRpc
                 {
                     throw new XmlRpcFaultException(-32602, ex.Message);
                 }
-                response = new XElement("methodResponse", new XElement("params", new XElement("param", Write(result)))).ToString();
+                response = new XElement("methodResponse", new XElement("params", new XElement("param", Write(result)))).ToString(SaveOptions.DisableFormatting);
             }
             catch (Exception ex)
             {
                 int code = (ex as XmlRpcFaultException)?.FaultCode ?? -32700;
                 var fault = new XmlRpcStruct { { "faultCode", code }, { "faultString", ex.Message } };
-                response = new XElement("methodResponse", new XElement("fault", Write(fault))).ToString();
+                response = new XElement("methodResponse", new XElement("fault", Write(fault))).ToString(SaveOptions.DisableFormatting);
             }
             byte[] body = Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?>\n" + response);
             requestContext.Response.ContentType = "text/xml";
