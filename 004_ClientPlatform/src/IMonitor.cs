@@ -108,6 +108,7 @@ namespace ClientPlatform
         int ProfileID { get; }
         string Name { get; }
         bool IsReadonly { get; }
+        IMonitor Parent { get; }
         bool Rename(string newName);
         bool Save();
         bool SaveRamp();

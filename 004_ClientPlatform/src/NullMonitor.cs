@@ -11,7 +11,12 @@ namespace ClientPlatform
     /// </summary>
     public class NullMonitor : IMonitor
     {
-        private readonly NullProfile _Profile = new NullProfile();
+        private readonly NullProfile _Profile;
+
+        public NullMonitor()
+        {
+            _Profile = new NullProfile(this);
+        }
 
         public string Name { get { return "No Monitor"; } }
         public string UniqueName { get { return Name; } }
@@ -39,6 +44,8 @@ namespace ClientPlatform
 
         private class NullProfile : IMonitorProfileDBStore
         {
+            public NullProfile(IMonitor parent) { Parent = parent; }
+            public IMonitor Parent { get; private set; }
             public int ProfileID { get { return -1; } }
             public string Name { get { return "None"; } }
             public bool IsReadonly { get { return true; } }

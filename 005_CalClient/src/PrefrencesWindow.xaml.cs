@@ -80,7 +80,8 @@ namespace CalClient
 		/// </summary>
 		public void DisableIcc_Changed(object sender, RoutedEventArgs e)
 		{
-			// Wired only to Unchecked. Restores the profile for the selected monitor only.
+			// Sets the selected monitor's flag; unchecking then restores its profile.
+			myVM.Monitors.CurrentMonitor.bDisableICC = (sender as CheckBox).IsChecked == true;
 			if ((sender as CheckBox).IsChecked == false)
 			{
 				EventAggregator.Instance.Publish(new RestoreICCEvent(myVM.Monitors.CurrentMonitor.MonitorID));
