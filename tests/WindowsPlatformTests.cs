@@ -213,10 +213,12 @@ namespace CalClient.Tests
 
                 Assert.True(changed.WaitOne(10000));
                 Assert.Equal(new[] { "LG ULTRAFINE", "Generic PnP Monitor", "Projector" }, observer.AvailableMonitors.Select(m => m.Name));
+                observer.CurrentMonitor = observer.AvailableMonitors[2];
 
                 File.WriteAllLines(displays.DisplaysFile, original);
                 Assert.True(changed.WaitOne(10000));
                 Assert.Equal(new[] { "LG ULTRAFINE", "Generic PnP Monitor" }, observer.AvailableMonitors.Select(m => m.Name));
+                Assert.Same(observer.AvailableMonitors[0], observer.CurrentMonitor);
             }
         }
     }
