@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -15,7 +14,7 @@ namespace ClientPlatform.WindowsClientPlatform
     /// One Windows display: identity from its EDID (else its display device), gamma ramp through
     /// gdi32, DDC/CI through dxva2, ICC profile through mscms, and its profiles in the database.
     /// </summary>
-    public class Monitor : IMonitor, IMonitorDDCSupport
+    public class Monitor : NotifyingObject, IMonitor, IMonitorDDCSupport
     {
         /// <summary>
         /// VCP codes a profile neither stores nor restores: actions such as factory reset, and
@@ -30,7 +29,6 @@ namespace ClientPlatform.WindowsClientPlatform
 
         public event EventHandler LutChanged;
         public event EventHandler DDC_ValsChanged;
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public Monitor(IClientDBProvider dbProvider, MonitorInitInfo initInfo, bool selectProfile)
         {
@@ -69,7 +67,15 @@ namespace ClientPlatform.WindowsClientPlatform
 
         public string UniqueName
         {
-            get { return Name + " [" + OsName.Replace(@"\\.\", "") + "]"; }
+            get { return Name + " [" + DisplayName + "]"; }
+        }
+
+        /// <summary>
+        /// The display's name without its device prefix, e.g. DISPLAY1.
+        /// </summary>
+        private string DisplayName
+        {
+            get { return OsName.Replace(@"\\.\", ""); }
         }
 
         public string Manufacturer { get; private set; }
@@ -151,7 +157,7 @@ namespace ClientPlatform.WindowsClientPlatform
             get { return _CurrentICC_Bytes; }
             set
             {
-                string path = Path.Combine(AppPaths.CurrentPaths.Local_ICC_Path, OsName.Replace(@"\\.\", "") + ".icc");
+                string path = Path.Combine(AppPaths.CurrentPaths.Local_ICC_Path, DisplayName + ".icc");
                 File.WriteAllBytes(path, value);
                 if (!InstallColorProfile(null, path) || !WcsAssociateColorProfileWithDevice(WCS_PROFILE_MANAGEMENT_SCOPE_CURRENT_USER, path, DeviceID))
                 {
@@ -333,11 +339,6 @@ namespace ClientPlatform.WindowsClientPlatform
             return description;
         }
         #endregion
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
 
         #region Win32
         private const int WCS_PROFILE_MANAGEMENT_SCOPE_CURRENT_USER = 1;
