@@ -45,12 +45,9 @@ namespace System.Data.SqlServerCe
 
         public SqlCeConnection(string connectionString)
         {
-            ConnectionString = connectionString;
             var builder = new SqliteConnectionStringBuilder(connectionString) { Mode = SqliteOpenMode.ReadWrite, Pooling = false };
             Inner = new SqliteConnection(builder.ToString());
         }
-
-        public string ConnectionString { get; private set; }
 
         public ConnectionState State
         {
@@ -144,7 +141,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeCommand : IDisposable
+    public class SqlCeCommand
     {
         private static readonly Regex InformationSchema = new Regex(@"^\s*select\s+.+?\s+from\s+Information_SCHEMA\.columns\s+where\s+Table_name\s*=\s*'([^']*)'\s+and\s+column_name\s*=\s*'([^']*)'\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex AlterColumn = new Regex(@"^\s*ALTER\s+TABLE\s+(\w+)\s+ALTER\s+COLUMN\s+(\w+)\s+(.+?)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
@@ -187,10 +184,6 @@ namespace System.Data.SqlServerCe
         public SqlCeDataReader ExecuteReader()
         {
             return new SqlCeDataReader(Prepare(CommandText));
-        }
-
-        public void Dispose()
-        {
         }
 
         /// <summary>
@@ -348,11 +341,6 @@ namespace System.Data.SqlServerCe
             if (type.StartsWith("float") || type.StartsWith("real")) return _Reader.GetDouble(ordinal);
             if (type.StartsWith("image") || type.Contains("binary") || type.StartsWith("blob")) return _Reader.GetFieldValue<byte[]>(ordinal);
             return _Reader.GetValue(ordinal);
-        }
-
-        public void Close()
-        {
-            _Reader.Close();
         }
 
         public void Dispose()

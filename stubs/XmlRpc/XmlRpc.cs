@@ -65,11 +65,7 @@ namespace CookComputing.XmlRpc
                 {
                     throw new XmlRpcFaultException(-32500, ex.InnerException.Message);
                 }
-                catch (ArgumentException ex)
-                {
-                    throw new XmlRpcFaultException(-32602, ex.Message);
-                }
-                catch (TargetParameterCountException ex)
+                catch (Exception ex) when (ex is ArgumentException || ex is TargetParameterCountException)
                 {
                     throw new XmlRpcFaultException(-32602, ex.Message);
                 }
