@@ -79,6 +79,8 @@ namespace CalClient
 			ShowInTaskbar = false;
 			AppTrayIcon.DoubleClickCommand = new TogglePreferencesCommand();
 			AppTrayIcon.DoubleClickCommandParameter = this;
+			// This window is never shown, so the icon is not created on Loaded.
+			AppTrayIcon.ForceCreate(false);
 
 			// Add Hardware Notifications, so we can reload the ICC Profile after Sleep/Resume
 			WindowInteropHelper helper = new WindowInteropHelper(this);
