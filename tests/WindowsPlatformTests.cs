@@ -100,6 +100,24 @@ namespace CalClient.Tests
         }
 
         [Fact]
+        public void TheProfileMadeCurrentOnDeleteIsCurrentAtTheNextStart()
+        {
+            var displays = new StandInDisplays();
+            string current;
+            using (var observer = displays.NewObserver())
+            {
+                IMonitor monitor = observer.AvailableMonitors[1];
+                monitor.AddProfile("Doomed");
+                Assert.True(monitor.DeleteCurrentProfile());
+                current = monitor.CurrentProfile.Name;
+            }
+            using (var observer = displays.NewObserver())
+            {
+                Assert.Equal(current, observer.AvailableMonitors[1].CurrentProfile.Name);
+            }
+        }
+
+        [Fact]
         public void GammaRampReachesTheDisplayAndComesBackFromTheProfile()
         {
             using (var observer = new StandInDisplays().NewObserver())

@@ -429,10 +429,11 @@ namespace ClientPlatform.SQLCE_ProfileDB
                     _conn.Close();
                 }
             }
-            // After a commit, the first remaining loaded profile becomes current and is selected.
+            // After a commit, the first remaining loaded profile becomes current, in the monitor's
+            // row too, and is selected.
             profileList.Remove(CurrentProfile);
-            NativeCurrentProfile = (SQLCE_MonitorProfileDBStore)profileList.FirstOrDefault();
-            // If the deleted profile was the last one, FirstOrDefault gives null and this call
+            SetActiveProfile(profileList.FirstOrDefault().ProfileID);
+            // If the deleted profile was the last one, FirstOrDefault gives null and its ProfileID
             // throws after the rows are already gone.
             NativeCurrentProfile.Select(true);
             return true;
