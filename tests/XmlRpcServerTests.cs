@@ -218,13 +218,19 @@ namespace CalClient.Tests
         }
 
         [Fact]
-        public void HdrCommandsWithHdrOff()
+        public void HdrValuesAreSetAndReadBack()
         {
             var status = (object[])Call("CmdCheckHDRStatus", Request("Get"));
-            Assert.Equal("False", ((XmlRpcStruct)status[0])["HDR_Status"]);
-            Assert.Equal("EnumChartBool_Error", Call("CmdHDRParams", Request("SetHdrEotf", "HdrEotf", 2)));
-            Assert.Equal("EnumChartBool_Error", Call("CmdHDRParams", Request("SetHdrMaxL", "HdrMaxL", 1000.0)));
-            Assert.Equal(3.0, ((XmlRpcStruct)((object[])Call("CmdHDRParams", Request("GetHdrMaxL")))[0])["HdrMaxLuminance"]);
+            Assert.Equal("True", ((XmlRpcStruct)status[0])["HDR_Status"]);
+            var values = new object[] { "Eotf", "HdrEotf", 2, "Primaries", "HdrPrimaries", 1, "WhitePoint", "HdrWhitePoint", 3,
+                "MinL", "HdrMinLuminance", 0.005, "MaxL", "HdrMaxLuminance", 1000.0, "MaxCll", "HdrMaxCll", 800.0, "MaxFall", "HdrMaxFall", 400.0 };
+            for (int i = 0; i < values.Length; i += 3)
+            {
+                string name = "Hdr" + values[i];
+                Assert.Equal("EnumChartBool_Set", Call("CmdHDRParams", Request("Set" + name, name, values[i + 2])));
+                var answer = (XmlRpcStruct)((object[])Call("CmdHDRParams", Request("Get" + name)))[0];
+                Assert.Equal(values[i + 2], answer[values[i + 1]]);
+            }
         }
 
         [Fact]

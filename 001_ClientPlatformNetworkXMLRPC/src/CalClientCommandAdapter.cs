@@ -70,6 +70,20 @@ namespace ClientPlatform.Network_XMLRPC
 
         public bool bHdrSupported { get; set; } = false;
 
+        public uint HdrEotf { get; set; }
+
+        public uint HdrPrimaries { get; set; }
+
+        public uint HdrWhitePoint { get; set; }
+
+        public double HdrMinL { get; set; }
+
+        public double HdrMaxL { get; set; }
+
+        public double HdrMaxCll { get; set; }
+
+        public double HdrMaxFall { get; set; }
+
 
         public GeneratorOptionsSet CurrentOptions { get; set; }
 
@@ -143,7 +157,7 @@ namespace ClientPlatform.Network_XMLRPC
         #region Responsellers
 
         /// <summary>
-        /// Of the HDR queries, only the support flag is stored; the other HDR responses below leave
+        /// Each HDR response is kept in its property; MinCll and MinFall have no request and leave
         /// every property unchanged.
         /// </summary>
         public override void SetResponse_CheckHDRStatus(bool bSupported)
@@ -154,27 +168,27 @@ namespace ClientPlatform.Network_XMLRPC
 
         public override void SetResponse_GetHDRPrimaries(uint value)
         {
-            
+            this.HdrPrimaries = value;
         }
 
         public override void SetResponse_GetHDREotf(uint value)
         {
-            
+            this.HdrEotf = value;
         }
 
         public override void SetResponse_GetHDRWhitePoint(uint value)
         {
-            
+            this.HdrWhitePoint = value;
         }
 
         public override void SetResponse_GetHDRMinL(double value)
         {
-            
+            this.HdrMinL = value;
         }
 
         public override void SetResponse_GetHDRMaxL(double value)
         {
-            
+            this.HdrMaxL = value;
         }
 
         public override void SetResponse_GetHDRMinCll(double value)
@@ -184,7 +198,7 @@ namespace ClientPlatform.Network_XMLRPC
 
         public override void SetResponse_GetHDRMaxCll(double value)
         {
-            
+            this.HdrMaxCll = value;
         }
 
         public override void SetResponse_GetHDRMinFall(double value)
@@ -194,7 +208,7 @@ namespace ClientPlatform.Network_XMLRPC
 
         public override void SetResponse_GetHDRMaxFall(double value)
         {
-            
+            this.HdrMaxFall = value;
         }
         #endregion Responsellers
     }

@@ -94,7 +94,7 @@ namespace ClientPlatform.Network_XMLRPC
 
                         XmlRpcStruct response = new XmlRpcStruct();
 
-                        response.Add("HdrEotf", (uint)ValueType.EOTF);
+                        response.Add("HdrEotf", command.HdrEotf);
 
                         return new[] { response };
                     }
@@ -118,7 +118,7 @@ namespace ClientPlatform.Network_XMLRPC
 
                         XmlRpcStruct response = new XmlRpcStruct();
 
-                        response.Add("HdrPrimaries", (uint)ValueType.PRIMARIES);
+                        response.Add("HdrPrimaries", command.HdrPrimaries);
 
                         return new[] { response };
                     }
@@ -136,13 +136,13 @@ namespace ClientPlatform.Network_XMLRPC
                     }
                     case "GetHdrWhitePoint":
                     {
-                        CalClientCommandAdapter command = new CalClientCommandAdapter(Commands.CmdGetHdrPrimaries);
+                        CalClientCommandAdapter command = new CalClientCommandAdapter(Commands.CmdGetHdrWhitePoint);
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
 
                         XmlRpcStruct response = new XmlRpcStruct();
 
-                        response.Add("HdrWhitePoint", (uint)ValueType.WHITE_POINT);
+                        response.Add("HdrWhitePoint", command.HdrWhitePoint);
 
                         return new[] { response };
                     }
@@ -169,7 +169,7 @@ namespace ClientPlatform.Network_XMLRPC
 
                         XmlRpcStruct response = new XmlRpcStruct();
 
-                        response.Add("HdrMaxLuminance", (double)ValueType.MAX_LMINANCE);
+                        response.Add("HdrMaxLuminance", command.HdrMaxL);
 
                         return new[] { response };
                     }
@@ -193,7 +193,7 @@ namespace ClientPlatform.Network_XMLRPC
 
                         XmlRpcStruct response = new XmlRpcStruct();
 
-                        response.Add("HdrMinLuminance", (double)ValueType.MIN_LMINANCE);
+                        response.Add("HdrMinLuminance", command.HdrMinL);
 
                         return new[] { response };
                     }
@@ -217,7 +217,7 @@ namespace ClientPlatform.Network_XMLRPC
 
                         XmlRpcStruct response = new XmlRpcStruct();
 
-                        response.Add("HdrMaxCll", (double)ValueType.MAX_CLL);
+                        response.Add("HdrMaxCll", command.HdrMaxCll);
 
                         return new[] { response };
                     }
@@ -241,7 +241,7 @@ namespace ClientPlatform.Network_XMLRPC
 
                         XmlRpcStruct response = new XmlRpcStruct();
 
-                        response.Add("HdrMaxFall", (double)ValueType.MAX_FALL);
+                        response.Add("HdrMaxFall", command.HdrMaxFall);
 
                         return new[] { response };
                     }

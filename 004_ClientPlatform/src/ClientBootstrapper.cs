@@ -186,6 +186,9 @@ namespace ClientPlatform
                 case Commands.CmdGetHdrPrimaries:
                     command.SetResponse_GetHDRPrimaries(hdr.Primaries);
                     break;
+                case Commands.CmdGetHdrWhitePoint:
+                    command.SetResponse_GetHDRWhitePoint(hdr.WhitePoint);
+                    break;
                 case Commands.CmdGetHdrMaxL:
                     command.SetResponse_GetHDRMaxL(hdr.MaxLuminance);
                     break;

@@ -43,6 +43,7 @@ namespace ClientPlatform
         CmdHdrMaxFall,
         CmdGetHdrEotf,
         CmdGetHdrPrimaries,
+        CmdGetHdrWhitePoint,
         CmdGetHdrMaxL,
         CmdGetHdrMinL,
         CmdGetHdrMaxCll,
