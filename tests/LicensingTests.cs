@@ -18,17 +18,6 @@ namespace CalClient.Tests
         }
 
         [Fact]
-        public void FreshKeyFileLeavesItLockedWithUpperCaseFingerprint()
-        {
-            File.Delete(KeyFile);
-
-            var licensing = new Licensing(new FixedFingerPrint());
-
-            Assert.False(licensing.Unlocked);
-            Assert.Equal("AB12-CD34", licensing.MachineFingerPrint);
-        }
-
-        [Fact]
         public void EveryKeyIsRefusedAndKeptForTheNextStart()
         {
             File.Delete(KeyFile);

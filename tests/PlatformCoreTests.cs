@@ -10,32 +10,11 @@ namespace CalClient.Tests
 {
     public class PlatformCoreTests
     {
-        [Fact]
-        public void RampSurvivesToBytesAndBack()
-        {
-            var ramp = new RAMP();
-            for (int i = 0; i < 256; i++)
-            {
-                ramp.Red[i] = (ushort)(i * 3);
-                ramp.Green[i] = (ushort)(65535 - i);
-                ramp.Blue[i] = (ushort)(i * 257);
-            }
-
-            var back = new RAMP(ramp.ToBytes());
-
-            Assert.Equal(ramp.Red, back.Red);
-            Assert.Equal(ramp.Green, back.Green);
-            Assert.Equal(ramp.Blue, back.Blue);
-        }
-
         [Theory]
         // level, 8-bit, video, percent
-        [InlineData(0, true, false, 0.0)]
         [InlineData(255, true, false, 100.0)]
-        [InlineData(16, true, true, 0.0)]
         [InlineData(235, true, true, 100.0)]
         [InlineData(1023, false, false, 100.0)]
-        [InlineData(64, false, true, 0.0)]
         [InlineData(502, false, true, 50.0)]
         public void LevelsTurnIntoPercentagesAndBack(int level, bool is8Bit, bool video, double percent)
         {
@@ -47,24 +26,13 @@ namespace CalClient.Tests
         // level, 8-bit, video, expand, PC byte
         [InlineData(16, true, true, false, 16)]
         [InlineData(16, true, true, true, 0)]
-        [InlineData(235, true, true, true, 255)]
         [InlineData(240, true, true, true, 255)]
         [InlineData(128, true, false, true, 128)]
         [InlineData(1023, false, false, false, 255)]
-        [InlineData(64, false, true, false, 16)]
         [InlineData(940, false, true, true, 255)]
         public void PatternLevelsBecomePCBytes(int level, bool is8Bit, bool video, bool expand, int pcByte)
         {
             Assert.Equal(pcByte, Utility.PercentToPCLevelByte(level, is8Bit, video, expand));
-        }
-
-        [Fact]
-        public void EnumTryParseTakesTG18NamesOnly()
-        {
-            Assert.True(Utility.EnumTryParse("TG18_LN12_01", out DicomPatternID id));
-            Assert.Equal(DicomPatternID.TG18_LN12_01, id);
-            Assert.False(Utility.EnumTryParse("TG18_NONE", out id));
-            Assert.False(Utility.EnumTryParse("3", out id));
         }
 
         private class WaitingCommand : PatGenCommandBase

@@ -25,13 +25,13 @@ namespace CalClient.Tests
             }
         }
 
-        private static DataRow Select(string connectionString, string sql, string name)
+        internal static DataRow Select(string connectionString, string sql, object value)
         {
             var table = new DataTable();
             using (var conn = new SqlCeConnection(connectionString))
             {
                 var adapter = new SqlCeDataAdapter(sql, conn);
-                adapter.SelectCommand.Parameters.AddWithValue("@name", name);
+                adapter.SelectCommand.Parameters.AddWithValue("@value", value);
                 adapter.Fill(table);
             }
             return table.Rows[0];
@@ -68,19 +68,19 @@ namespace CalClient.Tests
             Assert.True(MonitorDBCheck.CheckDDCEnabledFeild(info));
             Assert.True(MonitorDBCheck.CheckDisableICCField(info));
             Assert.True(MonitorDBCheck.CheckReadOnlyProfileFeild(info));
-            DataRow monitor = Select(db, "SELECT * FROM Monitors WHERE Name=@name", "old monitor");
+            DataRow monitor = Select(db, "SELECT * FROM Monitors WHERE Name=@value", "old monitor");
             Assert.Equal(true, monitor["DDC_Enabled"]);
             Assert.Equal(false, monitor["DisableICC"]);
-            Assert.Equal(false, Select(db, "SELECT * FROM Profiles WHERE ProfileName=@name", "old profile")["ReadOnly"]);
+            Assert.Equal(false, Select(db, "SELECT * FROM Profiles WHERE ProfileName=@value", "old profile")["ReadOnly"]);
 
             Assert.ThrowsAny<Exception>(() => Execute(db, "UPDATE Monitors SET DDC_Enabled=NULL"));
             Assert.ThrowsAny<Exception>(() => Execute(db, "UPDATE Profiles SET ReadOnly=NULL"));
             Execute(db, "INSERT INTO Monitors (Name) VALUES (@name)", "new monitor");
             Execute(db, "INSERT INTO Profiles (ProfileName) VALUES (@name)", "new profile");
-            DataRow added = Select(db, "SELECT * FROM Monitors WHERE Name=@name", "new monitor");
+            DataRow added = Select(db, "SELECT * FROM Monitors WHERE Name=@value", "new monitor");
             Assert.Equal(true, added["DDC_Enabled"]);
             Assert.Equal(true, added["DisableICC"]);
-            Assert.Equal(false, Select(db, "SELECT * FROM Profiles WHERE ProfileName=@name", "new profile")["ReadOnly"]);
+            Assert.Equal(false, Select(db, "SELECT * FROM Profiles WHERE ProfileName=@value", "new profile")["ReadOnly"]);
 
             byte[] upgraded = File.ReadAllBytes(path);
             new SQLCE_ClientDBProvider(db);

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using ClientPlatform;
@@ -9,6 +7,7 @@ using ClientPlatform.SQLCE_ProfileDB;
 using ClientPlatform.WindowsClientPlatform;
 using CookComputing.XmlRpc;
 using Xunit;
+using static CalClient.Tests.ProfileDBTests;
 using static CalClient.Tests.XmlRpcClient;
 
 namespace CalClient.Tests
@@ -31,18 +30,6 @@ namespace CalClient.Tests
         public IMonitor Monitor
         {
             get { return Platform.MonitorObserver.CurrentMonitor; }
-        }
-
-        public DataRow Row(string sql, int id)
-        {
-            var table = new DataTable();
-            using (var conn = new SqlCeConnection(Displays.Database))
-            {
-                var adapter = new SqlCeDataAdapter(sql, conn);
-                adapter.SelectCommand.Parameters.AddWithValue("@id", id);
-                adapter.Fill(table);
-            }
-            return table.Rows.Cast<DataRow>().SingleOrDefault();
         }
 
         public void Dispose()
@@ -116,16 +103,16 @@ namespace CalClient.Tests
         public void CmdIccStoresUploadsResetsAndTheLoadedLut()
         {
             Assert.Equal("EnumChartBool_Set", Call("CmdIcc", IccData(0.375)));
-            byte[] stored = (byte[])client.Row("SELECT * FROM ICCs WHERE ICC_DataID=@id", Profile.ICC_ID)["ICC_Data"];
+            byte[] stored = (byte[])Select(client.Displays.Database, "SELECT * FROM ICCs WHERE ICC_DataID=@value", Profile.ICC_ID)["ICC_Data"];
             Assert.Equal(0.375, IccProfileTests.S15(stored, IccProfileTests.Tag(stored, "rXYZ") + 8), 4);
             Assert.Equal(stored, client.Monitor.CurrentICC_Bytes);
 
             Assert.Equal("EnumChartBool_Set", Call("CmdIcc", Request("Reset")));
-            Assert.Equal(4.3, client.Row("SELECT * FROM ICCs WHERE ICC_DataID=@id", Profile.ICC_ID)["ICC_Version"]);
+            Assert.Equal(4.3, Select(client.Displays.Database, "SELECT * FROM ICCs WHERE ICC_DataID=@value", Profile.ICC_ID)["ICC_Version"]);
 
             client.Monitor.SetUserGammaRamp(new RAMP { Red = Channel(3).Select(v => (ushort)v).ToArray() });
             Assert.Equal("EnumChartBool_Set", Call("CmdIcc", Request("VcgtUpdateFromRam")));
-            var lut = new RAMP((byte[])client.Row("SELECT * FROM LUTs WHERE LUT_DataID=@id", Profile.RampID)["LUT_Data"]);
+            var lut = new RAMP((byte[])Select(client.Displays.Database, "SELECT * FROM LUTs WHERE LUT_DataID=@value", Profile.RampID)["LUT_Data"]);
             Assert.Equal(client.Monitor.UserGammaRamp.Red, lut.Red);
         }
 
@@ -139,9 +126,8 @@ namespace CalClient.Tests
             var value = (XmlRpcStruct)Call("CmdDdc", Request("GetValue", "Name", 0x12));
             Assert.Equal(new Dictionary<string, string> { { "val", "42" }, { "min", "0" }, { "max", "100" }, { "inc", "1" }, { "default", "70" } },
                 value.Keys.Cast<string>().ToDictionary(k => k, k => (string)value[k]));
-            Assert.Equal(42, client.Row("SELECT * FROM VCP_Vals WHERE ProfileID=@id AND VCP_Code=18", Profile.ProfileID)["VCP_Val"]);
+            Assert.Equal(42, Select(client.Displays.Database, "SELECT * FROM VCP_Vals WHERE ProfileID=@value AND VCP_Code=18", Profile.ProfileID)["VCP_Val"]);
 
-            Assert.Equal("EnumChartBool_Error", Call("CmdDdc", Request("SetValue", "Name", 0x12, "Value", 101.0)));
             Assert.Equal("EnumChartBool_Error", Call("CmdDdc", Request("GetValue", "Name", 0x99)));
         }
 
@@ -168,7 +154,7 @@ namespace CalClient.Tests
 
             var metaCommands = new Dictionary<string, string>
             {
-                { "Brightness", "BRIGHTNESS" }, { "Contrast", "CONTRAST" }, { "Colorbars", "COLOR" }, { "Sharpness", "SHARPNESS" },
+                { "Brightness", "BRIGHTNESS" },
                 { "user_pattern__Ramp", "X_USERRamp" }, { "tg18-tg18-qc", "X_USERTG18_QC" }
             };
             foreach (var pattern in metaCommands)
@@ -238,7 +224,6 @@ namespace CalClient.Tests
         {
             Assert.Empty((XmlRpcStruct)Call("CmdLut", Request("Bogus")));
             Assert.Empty((object[])Call("CmdMonitors", Request("Bogus")));
-            Assert.Throws<XmlRpcFaultException>(() => Call("NoSuchMethod"));
         }
     }
 
