@@ -79,7 +79,7 @@ namespace CalClient.Tests
             Execute(db, "INSERT INTO Profiles (ProfileName) VALUES (@name)", "new profile");
             DataRow added = Select(db, "SELECT * FROM Monitors WHERE Name=@value", "new monitor");
             Assert.Equal(true, added["DDC_Enabled"]);
-            Assert.Equal(true, added["DisableICC"]);
+            Assert.Equal(false, added["DisableICC"]);
             Assert.Equal(false, Select(db, "SELECT * FROM Profiles WHERE ProfileName=@value", "new profile")["ReadOnly"]);
 
             byte[] upgraded = File.ReadAllBytes(path);

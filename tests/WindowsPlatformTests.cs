@@ -100,7 +100,7 @@ namespace CalClient.Tests
         }
 
         [Fact]
-        public void TheProfileMadeCurrentOnDeleteIsCurrentAtTheNextStart()
+        public void TheProfileMadeCurrentOnDeleteIsCurrentAtTheNextStartAndTheLastOneIsKept()
         {
             var displays = new StandInDisplays();
             string current;
@@ -109,10 +109,13 @@ namespace CalClient.Tests
                 IMonitor monitor = observer.AvailableMonitors[1];
                 monitor.AddProfile("Doomed");
                 Assert.True(monitor.DeleteCurrentProfile());
+                Assert.True(monitor.DeleteCurrentProfile());
+                Assert.False(monitor.DeleteCurrentProfile());
                 current = monitor.CurrentProfile.Name;
             }
             using (var observer = displays.NewObserver())
             {
+                Assert.Equal(new[] { current }, ProfileNames(observer.AvailableMonitors[1]));
                 Assert.Equal(current, observer.AvailableMonitors[1].CurrentProfile.Name);
             }
         }

@@ -129,7 +129,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
 
         /// <summary>
         /// Same sequence as AddDDCEnabledFeild, for Monitors.DisableICC. Existing rows are filled
-        /// with 0.
+        /// with 0 and new rows default to 0.
         /// </summary>
         public static bool AddDisableICCField(DB_ConnectInfo connectInfo)
         {
@@ -138,7 +138,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 string sql = "ALTER TABLE Monitors ADD column\tDisableICC bit";
                 string sql2 = "UPDATE Monitors SET DisableICC=0 WHERE DisableICC is null";
                 string sql3 = "ALTER TABLE Monitors ALTER COLUMN DisableICC bit NOT NULL";
-                string sql4 = "ALTER TABLE Monitors ALTER COLUMN DisableICC SET DEFAULT 1";
+                string sql4 = "ALTER TABLE Monitors ALTER COLUMN DisableICC SET DEFAULT 0";
                 int i = 0;
                 using (SqlCeConnection conn = new SqlCeConnection(connectInfo.ConnectionString))
                 {

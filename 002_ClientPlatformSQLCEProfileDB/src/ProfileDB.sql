@@ -9,7 +9,7 @@ CREATE TABLE Monitors (
     PnPID nvarchar(256),
     ActiveProfileID int,
     DDC_Enabled bit NOT NULL DEFAULT 1,
-    DisableICC bit NOT NULL DEFAULT 1
+    DisableICC bit NOT NULL DEFAULT 0
 )
 GO
 CREATE TABLE LUTs (

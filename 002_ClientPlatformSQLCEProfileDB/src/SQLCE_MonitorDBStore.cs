@@ -385,6 +385,11 @@ namespace ClientPlatform.SQLCE_ProfileDB
 
         public bool DeleteCurrentProfile()
         {
+            // The monitor's only profile is kept, so it always has a current one.
+            if (profileList.Count < 2)
+            {
+                return false;
+            }
             using (var _conn = new SqlCeConnection(ConnInfo.ConnectionString))
             {
                 _conn.Open();
@@ -397,21 +402,21 @@ namespace ClientPlatform.SQLCE_ProfileDB
 
                     // VCP values reference the profile, so they go first; the profile row goes
                     // before the LUT and ICC rows it references.
-                    var commandVCP = new SqlCeCommand("DELETE FROM VCP_Vals WHERE ProfileID=@profileID", _conn);
+                    var commandVCP = new SqlCeCommand("DELETE FROM VCP_Vals WHERE ProfileID=@profileID", _conn, sqlTrans);
                     commandVCP.Parameters.AddWithValue("@profileID", CurrentProfile.ProfileID);
                     commandVCP.ExecuteNonQuery();
 
-                    var commandProfile = new SqlCeCommand("DELETE FROM Profiles WHERE ProfileID=@profileID", _conn);
+                    var commandProfile = new SqlCeCommand("DELETE FROM Profiles WHERE ProfileID=@profileID", _conn, sqlTrans);
                     commandProfile.Parameters.AddWithValue("@profileID", CurrentProfile.ProfileID);
                     commandProfile.ExecuteNonQuery();
                     
 
-                    var commandLuts = new SqlCeCommand("DELETE FROM LUTs WHERE LUT_DataID=@lutID", _conn);
+                    var commandLuts = new SqlCeCommand("DELETE FROM LUTs WHERE LUT_DataID=@lutID", _conn, sqlTrans);
                     commandLuts.Parameters.AddWithValue("@lutID", NativeCurrentProfile.RampID);
                     commandLuts.ExecuteNonQuery();  
                     
 
-                    var commandIccs = new SqlCeCommand("Delete FROM ICCs WHERE ICC_DataID=@icc_ID", _conn);
+                    var commandIccs = new SqlCeCommand("Delete FROM ICCs WHERE ICC_DataID=@icc_ID", _conn, sqlTrans);
                     commandIccs.Parameters.AddWithValue("@icc_ID", NativeCurrentProfile.ICC_ID);
                     commandIccs.ExecuteNonQuery();
                   
@@ -433,8 +438,6 @@ namespace ClientPlatform.SQLCE_ProfileDB
             // row too, and is selected.
             profileList.Remove(CurrentProfile);
             SetActiveProfile(profileList.FirstOrDefault().ProfileID);
-            // If the deleted profile was the last one, FirstOrDefault gives null and its ProfileID
-            // throws after the rows are already gone.
             NativeCurrentProfile.Select(true);
             return true;
         }
@@ -497,11 +500,11 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 {
                     // Replaces all of this monitor's defaults: delete then insert in one
                     // transaction, so a failed insert restores the old set and rethrows.
-                    var deleteCommand = new SqlCeCommand("DELETE FROM VCP_DefaultVals WHERE MonitorID=@monitorID", _conn);
+                    var deleteCommand = new SqlCeCommand("DELETE FROM VCP_DefaultVals WHERE MonitorID=@monitorID", _conn, sqlTrans);
                     deleteCommand.Parameters.AddWithValue("@monitorID", MonitorID);
                     deleteCommand.ExecuteNonQuery();
 
-                    var insertCommand = new SqlCeCommand(@"INSERT into VCP_DefaultVals (MonitorID, VCP_Code, VCP_DefaultVal, VCP_Increment) values (@MonitorID, @VCP_Code, @VCP_DefaultVal, @VCP_Increment)", _conn);
+                    var insertCommand = new SqlCeCommand(@"INSERT into VCP_DefaultVals (MonitorID, VCP_Code, VCP_DefaultVal, VCP_Increment) values (@MonitorID, @VCP_Code, @VCP_DefaultVal, @VCP_Increment)", _conn, sqlTrans);
                     foreach (var item in defaultVals)
                     {
                         insertCommand.Parameters.Clear();

@@ -251,6 +251,12 @@ namespace ClientPlatform.SQLCE_ProfileDB
             {
                 throw new ArgumentNullException("ddcObject cannot be null");
             }
+            // Checked before any write, so a missing description leaves the stored VCP rows as
+            // they were.
+            if (ddcObj.VCP_Description == null)
+            {
+                throw new ArgumentNullException("DDC VCP_Description is null");
+            }
             string cString = this.ConnInfo.ConnectionString;
             if (string.IsNullOrEmpty(cString.Trim()))
             {
@@ -269,12 +275,6 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 conn.Open();
                 cmd_addDDCStatus_Monitor.ExecuteNonQuery();
                 cmd.ExecuteNonQuery();
-                // This check runs after the monitor flag update and the delete. A null description
-                // therefore throws with the profile's VCP rows already removed.
-                if (ddcObj.VCP_Description == null)
-                {
-                    throw new ArgumentNullException("DDC VCP_Description is null");
-                }
                 foreach (var item in ddcObj.VCP_Description.HexDecoded)
                 {
                     byte capCode;

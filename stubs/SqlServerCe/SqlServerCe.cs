@@ -3,8 +3,10 @@
 // profile database's SQL relies on: parameter names match whatever their case, GETDATE() and
 // @@identity work, Information_SCHEMA.columns can be asked for a column, UPDATE may name the
 // table in SET, ALTER COLUMN (type and NOT NULL, or SET DEFAULT) takes effect, IDENTITY columns
-// number themselves, DDL answers -1, commands join the connection's open transaction, values
-// come back typed by their declared column type, and a file is only created by SqlCeEngine.
+// number themselves, DDL answers -1, values come back typed by their declared column type, and a
+// file is only created by SqlCeEngine. A command runs in the transaction it is given; one given
+// none fails while its connection has a transaction open, since SQLite cannot run it outside
+// that transaction as SQL CE does.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -41,7 +43,6 @@ namespace System.Data.SqlServerCe
     public class SqlCeConnection : IDisposable
     {
         internal readonly SqliteConnection Inner;
-        internal SqlCeTransaction OpenTransaction;
 
         public SqlCeConnection(string connectionString)
         {
@@ -62,14 +63,12 @@ namespace System.Data.SqlServerCe
 
         public void Close()
         {
-            OpenTransaction = null;
             Inner.Close();
         }
 
         public SqlCeTransaction BeginTransaction(IsolationLevel isolationLevel)
         {
-            OpenTransaction = new SqlCeTransaction(this, Inner.BeginTransaction(isolationLevel));
-            return OpenTransaction;
+            return new SqlCeTransaction(Inner.BeginTransaction(isolationLevel));
         }
 
         public void Dispose()
@@ -81,25 +80,21 @@ namespace System.Data.SqlServerCe
 
     public class SqlCeTransaction
     {
-        private readonly SqlCeConnection _Connection;
         internal readonly SqliteTransaction Inner;
 
-        internal SqlCeTransaction(SqlCeConnection connection, SqliteTransaction inner)
+        internal SqlCeTransaction(SqliteTransaction inner)
         {
-            _Connection = connection;
             Inner = inner;
         }
 
         public void Commit()
         {
             Inner.Commit();
-            _Connection.OpenTransaction = null;
         }
 
         public void Rollback()
         {
             Inner.Rollback();
-            _Connection.OpenTransaction = null;
         }
     }
 
@@ -154,8 +149,14 @@ namespace System.Data.SqlServerCe
             Connection = connection;
         }
 
+        public SqlCeCommand(string commandText, SqlCeConnection connection, SqlCeTransaction transaction) : this(commandText, connection)
+        {
+            Transaction = transaction;
+        }
+
         public string CommandText { get; set; }
         public SqlCeConnection Connection { get; set; }
+        public SqlCeTransaction Transaction { get; set; }
         public SqlCeParameterCollection Parameters { get; } = new SqlCeParameterCollection();
 
         public int ExecuteNonQuery()
@@ -188,12 +189,12 @@ namespace System.Data.SqlServerCe
 
         /// <summary>
         /// The SQLite command for SQL CE's SQL, with the parameters bound under the names the
-        /// SQL spells them and the connection's open transaction.
+        /// SQL spells them and the command's transaction.
         /// </summary>
         private SqliteCommand Prepare(string sql)
         {
             SqliteCommand command = Connection.Inner.CreateCommand();
-            command.Transaction = Connection.OpenTransaction?.Inner;
+            command.Transaction = Transaction?.Inner;
             Match schema = InformationSchema.Match(sql);
             if (schema.Success)
             {
@@ -243,7 +244,7 @@ namespace System.Data.SqlServerCe
             }
 
             string rebuilt = table + "_rebuilt";
-            SqliteTransaction own = Connection.OpenTransaction == null ? Connection.Inner.BeginTransaction() : null;
+            SqliteTransaction own = Transaction == null ? Connection.Inner.BeginTransaction() : null;
             foreach (string step in new[]
             {
                 "CREATE TABLE " + rebuilt + " (" + string.Join(", ", columns) + ")",
@@ -254,7 +255,7 @@ namespace System.Data.SqlServerCe
             {
                 using (SqliteCommand command = Connection.Inner.CreateCommand())
                 {
-                    command.Transaction = own ?? Connection.OpenTransaction.Inner;
+                    command.Transaction = own ?? Transaction.Inner;
                     command.CommandText = step;
                     command.ExecuteNonQuery();
                 }
