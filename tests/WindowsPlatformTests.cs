@@ -39,6 +39,7 @@ namespace CalClient.Tests
                 Assert.True(withEdid.UsingEDID);
                 Assert.Equal("LG ULTRAFINE", withEdid.Name);
                 Assert.Equal("312NTAB1C245", withEdid.SerailNumber);
+                Assert.Equal(123456u, EDID_DisplayDetails.GetMonitorDetails().Single().SerialNumberInt);
                 Assert.Equal("GSM", withEdid.Manufacturer);
                 Assert.Equal("5&1a2b3c&0&uid256", withEdid.PnPID);
                 Assert.Equal(new System.Drawing.Rectangle(0, 0, 3840, 2160), withEdid.MonitorBounds);
@@ -219,7 +220,7 @@ namespace CalClient.Tests
         }
 
         [Fact]
-        public void ADisplayWrittenIntoTheFileIsAddedAndDroppedWhenRemoved()
+        public void ADisplayWrittenIntoTheFileIsAddedAndDroppedWhenRemovedAndANullMonitorStandsInForNone()
         {
             var displays = new StandInDisplays();
             using (var observer = displays.NewObserver())
@@ -236,6 +237,11 @@ namespace CalClient.Tests
                 File.WriteAllLines(displays.DisplaysFile, original);
                 Assert.True(changed.WaitOne(10000));
                 Assert.Equal(new[] { "LG ULTRAFINE", "Generic PnP Monitor" }, observer.AvailableMonitors.Select(m => m.Name));
+                Assert.Same(observer.AvailableMonitors[0], observer.CurrentMonitor);
+
+                File.WriteAllText(displays.DisplaysFile, "");
+                Assert.True(changed.WaitOne(10000));
+                Assert.IsType<NullMonitor>(Assert.Single(observer.AvailableMonitors));
                 Assert.Same(observer.AvailableMonitors[0], observer.CurrentMonitor);
             }
         }

@@ -101,15 +101,18 @@ namespace ClientPlatform.WindowsClientPlatform
                                         yearManuc = (int)(rawEDID[17] + 1990);
                                         // monitor Identification grab EDID Block Description 8th and 9th bytes must be pulled together 
                                         UInt16 manufCode = (UInt16)((rawEDID[8] << 8) + rawEDID[9]);
-                                        // serial number
-                                        sInt = (uint)((rawEDID[12] << 24) + (rawEDID[13] << 16) + (rawEDID[14] << 8) + rawEDID[15]);
+                                        // serial number, stored least significant byte first
+                                        sInt = (uint)(rawEDID[12] + (rawEDID[13] << 8) + (rawEDID[14] << 16) + (rawEDID[15] << 24));
                                         manufact = DecodeManucaturer(manufCode);
 
                                         // checking bytes from 54-125 for the blocks we need. Monitor Name and Serial Number.
-                                        foreach (string identifier in new string[] { System.Text.Encoding.Default.GetString(rawEDID, 54, 18),
-                                                                                     System.Text.Encoding.Default.GetString(rawEDID, 72, 18),
-                                                                                     System.Text.Encoding.Default.GetString(rawEDID, 90, 18),
-                                                                                     System.Text.Encoding.Default.GetString(rawEDID, 108, 18) })
+                                        // Latin-1 turns each byte into the char of the same value, whatever the
+                                        // system's code page, so the 0xFF and 0xFC tags are found.
+                                        System.Text.Encoding latin1 = System.Text.Encoding.GetEncoding(28591);
+                                        foreach (string identifier in new string[] { latin1.GetString(rawEDID, 54, 18),
+                                                                                     latin1.GetString(rawEDID, 72, 18),
+                                                                                     latin1.GetString(rawEDID, 90, 18),
+                                                                                     latin1.GetString(rawEDID, 108, 18) })
                                         {
                                             // If there is a String of data with a 0xFF as a descriptor we have the Serial Number.
                                             if (identifier.Contains(stringNameIdent))
@@ -136,11 +139,15 @@ namespace ClientPlatform.WindowsClientPlatform
                                         string bytes = string.Join<byte>(",", rawEDID);
                                         AppLogger.WriteDebugMessage(null, "RawEDID Length " + rawEDID.Length + ", bytes: " + bytes);
                                     }
+                                    dParam.Close();
                                 }
+                                rkTarget.Close();
                             }
                         }
+                        rkSub.Close();
                     }
                 }
+                rkParent.Close();
             }
 
             return edids;

@@ -260,20 +260,27 @@ namespace ClientPlatform.WindowsClientPlatform
                     }
 
 
-                    // Clearing the timer under the lock lets the next device event start a new
-                    // debounce.
+                    // Disposing and clearing the timer under the lock stops a pending one and lets
+                    // the next device event start a new debounce.
+                    refreshMonitorTimer?.Dispose();
                     refreshMonitorTimer = null;
                     // if we've got a new monitor or have detected a missing monitor
                     // update the available list of monitors
                     if (missingMonitorDetected | newMonitorDetected)
                     {
+                        // As in the constructor, a NullMonitor stands in when no monitor is left.
+                        if (newMonitorList.Count == 0)
+                        {
+                            newMonitorList.Add(new NullMonitor());
+                        }
                         AvailableMonitors = new System.Collections.ObjectModel.ReadOnlyCollection<IMonitor>(newMonitorList);
                     }
                 }
                 catch(Exception ex)
                 {
+                    // Logged and not rethrown: on the debounce timer's thread an exception would end
+                    // the process, and the monitor list stays as it was.
                     AppLogger.WriteExceptionMessage(ex);
-                    throw;
                 }
                 finally
                 {
