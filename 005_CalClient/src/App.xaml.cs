@@ -44,7 +44,7 @@ namespace CalClient
 				try
 				{
 					// Waits up to 2 seconds for an exiting instance. If the mutex was abandoned
-					// this throws but ownership is still taken, and hasHandle stays false.
+					// this throws but ownership is still taken, so the catch sets hasHandle.
 					hasHandle = mutex.WaitOne(2000, false);
 
 					if (!hasHandle)
@@ -57,6 +57,7 @@ namespace CalClient
 				catch (AbandonedMutexException)
 				{
 					// Probably mean the Calman Client crashed while open. Continuing is fine.
+					hasHandle = true;
 				}
 
 				// make sure the working directory for this app is the folder of the exe
@@ -67,6 +68,9 @@ namespace CalClient
 
 					// build the boot-strapper
 					splashScreen = new StartUpSplash();
+					// The factor is cached while the splash has its presentation source; a closed
+					// window has none.
+					splashScreen.SourceInitialized += (s, args) => GetScalingFactor(splashScreen);
 					// Blocks until the splash closes. Success and BootStrapper are read from it
 					// afterwards.
 					splashScreen.ShowDialog();
