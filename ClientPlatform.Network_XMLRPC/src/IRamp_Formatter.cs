@@ -28,7 +28,7 @@ namespace ClientPlatform.Network_XMLRPC
             var blue = (int[])parameters["Blue_Lut"];
             // Only the red array's length is checked; green and blue are converted as they come,
             // whatever their length.
-            if (red.Length == 256)
+            if (red.Length == RAMP.Size)
             {
                 // The three arrays become the red, green and blue channels of a new RAMP, each
                 // entry narrowed to ushort.

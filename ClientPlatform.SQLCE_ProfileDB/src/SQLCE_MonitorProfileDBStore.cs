@@ -385,7 +385,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 }
                 conn.Close();
             }
-            ddcObj.ResotreCapValues(CapDict);
+            ddcObj.RestoreCapValues(CapDict);
         }
       
         /// <summary>

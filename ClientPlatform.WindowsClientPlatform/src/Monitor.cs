@@ -276,7 +276,7 @@ namespace ClientPlatform.WindowsClientPlatform
             return set;
         }
 
-        public void ResotreCapValues(Dictionary<int, int> capValues)
+        public void RestoreCapValues(Dictionary<int, int> capValues)
         {
             foreach (var cap in capValues.Where(c => !ExcludedCaps.Contains((byte)c.Key)))
             {

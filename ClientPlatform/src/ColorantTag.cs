@@ -22,7 +22,7 @@ namespace ClientPlatform
             List<byte> newSignature = new List<byte>();
 	        // Tag data begins with the 4-byte type signature and then 4 reserved zero bytes. Both
 	        // constructors build the same 8-byte prefix.
-	        newSignature.AddRange(BitEndianConverter.GetBytes(tagType));
+	        newSignature.AddRange(BigEndianConverter.GetBytes(tagType));
 	        newSignature.AddRange(new byte[4]);
 	        dataSignature = newSignature.ToArray();
 
@@ -38,7 +38,7 @@ namespace ClientPlatform
         public ColorantTag(RGBW color, ICC_XYZ chromacity)
         {
             List<byte> newSignature = new List<byte>();
-            newSignature.AddRange(BitEndianConverter.GetBytes(tagType));
+            newSignature.AddRange(BigEndianConverter.GetBytes(tagType));
             newSignature.AddRange(new byte[4]);
             dataSignature = newSignature.ToArray();
 

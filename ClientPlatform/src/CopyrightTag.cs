@@ -17,7 +17,7 @@ namespace ClientPlatform
         {
             _TagSignature = 0x63707274; // 'cprt'
 	        List<byte> newSignature = new List<byte>();
-            newSignature.AddRange(BitEndianConverter.GetBytes(tagType));
+            newSignature.AddRange(BigEndianConverter.GetBytes(tagType));
             newSignature.AddRange(new byte[4]);
             dataSignature = newSignature.ToArray();
 

@@ -24,23 +24,23 @@ namespace ClientPlatform
             List<byte> headerData = new List<byte>();
             // Fields are written big-endian in header order. Reordering them breaks every offset
             // that follows.
-            headerData.AddRange(BitEndianConverter.GetBytes(_ProfileSize, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_CMM_TypeSig, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_ProfileVersion, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_DeviceClassSig, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_DataColorSpace, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_ProfileConnectionSpace, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_ProfileSize, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_CMM_TypeSig, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_ProfileVersion, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_DeviceClassSig, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_DataColorSpace, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_ProfileConnectionSpace, false));
             // Creation date goes between the colour spaces and the 'acsp' signature.
             headerData.AddRange(_CreationDate.GetBytes());
-            headerData.AddRange(BitEndianConverter.GetBytes(acspSignature, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_PrimaryPlatform, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_CMM_Flags, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_DeviceManufacturer, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_DeviceModel, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_MediaFlags, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_RenderingIntent, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(acspSignature, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_PrimaryPlatform, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_CMM_Flags, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_DeviceManufacturer, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_DeviceModel, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_MediaFlags, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_RenderingIntent, false));
             headerData.AddRange(_D50.GetBytes());
-            headerData.AddRange(BitEndianConverter.GetBytes(_ProfileCreator, false)); 
+            headerData.AddRange(BigEndianConverter.GetBytes(_ProfileCreator, false)); 
             headerData.AddRange(_Padding);
             return headerData.ToArray();
         }

@@ -23,22 +23,22 @@ namespace ClientPlatform
         public override byte[] GetBytes()
         {
             List<byte> headerData = new List<byte>();
-            headerData.AddRange(BitEndianConverter.GetBytes(_ProfileSize, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_CMM_TypeSig, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_ProfileVersion, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_DeviceClassSig, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_DataColorSpace, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_ProfileConnectionSpace, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_ProfileSize, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_CMM_TypeSig, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_ProfileVersion, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_DeviceClassSig, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_DataColorSpace, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_ProfileConnectionSpace, false));
             headerData.AddRange(_CreationDate.GetBytes());
-            headerData.AddRange(BitEndianConverter.GetBytes(acspSignature, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_PrimaryPlatform, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_CMM_Flags, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_DeviceManufacturer, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_DeviceModel, false));
-            headerData.AddRange(BitEndianConverter.GetBytes(_MediaFlags, false));
-            headerData.AddRange(BitEndianConverter.GetBytes((uint)_RenderingIntent, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(acspSignature, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_PrimaryPlatform, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_CMM_Flags, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_DeviceManufacturer, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_DeviceModel, false));
+            headerData.AddRange(BigEndianConverter.GetBytes(_MediaFlags, false));
+            headerData.AddRange(BigEndianConverter.GetBytes((uint)_RenderingIntent, false));
             headerData.AddRange(_D50.GetBytes());
-            headerData.AddRange(BitEndianConverter.GetBytes(_ProfileCreator, false)); //creator signature
+            headerData.AddRange(BigEndianConverter.GetBytes(_ProfileCreator, false)); //creator signature
             // 16 ID bytes plus 28 padding bytes fill the same 44 bytes as the version 2 reserved
             // area.
             headerData.AddRange(_ProfileIDChecksum);                                  //16 bytes of 0x00

@@ -42,7 +42,7 @@ namespace ClientPlatform
         /// </summary>
         public static ICC_Profile ICC_FromCMD(ICC_Matrix_Data data)
         {
-            ICC_Profile profile = data.Version == ICC_Version.V4 ? (ICC_Profile)new ICCV4() : new ICCV2();
+            ICC_Profile profile = data.Version == ICC_Version.V4 ? new ICCV4() : new ICCV2();
             ICC_Colorants c = data.ICC_Colorants;
             profile.Colorants[RGBW.White].SetXYZ(c.White_X, c.White_Y, c.White_Z);
             profile.Colorants[RGBW.Black].SetXYZ(c.Black_X, c.Black_Y, c.Black_Z);

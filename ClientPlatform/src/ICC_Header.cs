@@ -78,7 +78,7 @@ namespace ClientPlatform
             List<byte> data = new List<byte>();
             foreach (int part in new[] { _Date.Year, _Date.Month, _Date.Day, _Date.Hour, _Date.Minute, _Date.Second })
             {
-                data.AddRange(BitEndianConverter.GetBytes((ushort)part));
+                data.AddRange(BigEndianConverter.GetBytes((ushort)part));
             }
             return data.ToArray();
         }

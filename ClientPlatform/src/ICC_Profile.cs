@@ -110,15 +110,15 @@ namespace ClientPlatform
             uint dataStart = (uint)(128 + 4 + 12 * _Tags.Count);
             foreach (ICC_Tag tag in _Tags)
             {
-                table.AddRange(BitEndianConverter.GetBytes(tag.TagSingature));
-                table.AddRange(BitEndianConverter.GetBytes(dataStart + (uint)data.Count));
-                table.AddRange(BitEndianConverter.GetBytes(tag.TagDataSize));
+                table.AddRange(BigEndianConverter.GetBytes(tag.TagSignature));
+                table.AddRange(BigEndianConverter.GetBytes(dataStart + (uint)data.Count));
+                table.AddRange(BigEndianConverter.GetBytes(tag.TagDataSize));
                 data.AddRange(tag.TagData);
             }
             _Header.ProfileSize = dataStart + (uint)data.Count;
 
             List<byte> profile = new List<byte>(_Header.GetBytes());
-            profile.AddRange(BitEndianConverter.GetBytes((uint)_Tags.Count));
+            profile.AddRange(BigEndianConverter.GetBytes((uint)_Tags.Count));
             profile.AddRange(table);
             profile.AddRange(data);
             return profile.ToArray();

@@ -10,7 +10,7 @@ namespace ClientPlatform
 		/// <summary>
 		/// The tag header.
 		/// </summary>
-		public uint TagSingature
+		public uint TagSignature
 		{
 			get { return _TagSignature; }
 		}

@@ -27,7 +27,7 @@ namespace ClientPlatform
             foreach (float value in new[] { X, Y, Z })
             {
                 // s15Fixed16: the value times 65536, as a signed 32-bit number.
-                data.AddRange(BitEndianConverter.GetBytes(unchecked((uint)(int)Math.Round(value * 65536.0)), false));
+                data.AddRange(BigEndianConverter.GetBytes(unchecked((uint)(int)Math.Round(value * 65536.0)), false));
             }
             return data.ToArray();
         }

@@ -63,7 +63,7 @@ namespace ClientPlatform
         ICollection<byte> ExcludedCaps { get; }
         bool GetLLCapVals(byte vcpCode, ref ushort val, ref ushort max, ref ushort flags, ref ushort min);
         bool SetCapValue(byte vcpCode, ushort value);
-        void ResotreCapValues(Dictionary<int, int> capValues);
+        void RestoreCapValues(Dictionary<int, int> capValues);
         event EventHandler DDC_ValsChanged;
     }
 

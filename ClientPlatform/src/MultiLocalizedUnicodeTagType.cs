@@ -27,10 +27,10 @@ namespace ClientPlatform
             const uint size_of_record = 12;
 
             //common attributes & NameRecord initial offset is 16, defined in the ICC standard
-            data.AddRange(BitEndianConverter.GetBytes(0x6D6C7563, false));  //'mluc' => MultiLocalized Unicode
+            data.AddRange(BigEndianConverter.GetBytes(0x6D6C7563, false));  //'mluc' => MultiLocalized Unicode
             data.AddRange(new byte[4]);                       //common attribute, four bytes of NULL padding
-            data.AddRange(BitEndianConverter.GetBytes(amount_of_localized_strings, false));       //number of stored Unicode texts -- that is, the amount of strings to be added
-            data.AddRange(BitEndianConverter.GetBytes(size_of_record, false));       //size of record, 12 bytes
+            data.AddRange(BigEndianConverter.GetBytes(amount_of_localized_strings, false));       //number of stored Unicode texts -- that is, the amount of strings to be added
+            data.AddRange(BigEndianConverter.GetBytes(size_of_record, false));       //size of record, 12 bytes
             // Text starts right after the records. With 2 strings it starts at 16 + 12 * 2 = 40.
             uint current_offset_from_tag_start = 16 + (size_of_record * amount_of_localized_strings); //calculated offset from start of tag to text data
 
@@ -71,8 +71,8 @@ namespace ClientPlatform
             nameRecord.AddRange(countryCode);                       //two bytes
             // Length in bytes is the count of UTF-16 code units times 2, which matches the
             // BigEndianUnicode output. For "abc" this is 6.
-            nameRecord.AddRange(BitEndianConverter.GetBytes((uint)(content.Content.Length * 2), false));   //four bytes
-            nameRecord.AddRange(BitEndianConverter.GetBytes(offset, false));             //four bytes
+            nameRecord.AddRange(BigEndianConverter.GetBytes((uint)(content.Content.Length * 2), false));   //four bytes
+            nameRecord.AddRange(BigEndianConverter.GetBytes(offset, false));             //four bytes
 
             return nameRecord.ToArray();
         }

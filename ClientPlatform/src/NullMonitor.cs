@@ -71,7 +71,7 @@ namespace ClientPlatform
             public ICollection<byte> ExcludedCaps { get; } = new List<byte>();
             public bool GetLLCapVals(byte vcpCode, ref ushort val, ref ushort max, ref ushort flags, ref ushort min) { return false; }
             public bool SetCapValue(byte vcpCode, ushort value) { return false; }
-            public void ResotreCapValues(Dictionary<int, int> capValues) { }
+            public void RestoreCapValues(Dictionary<int, int> capValues) { }
             public event EventHandler DDC_ValsChanged;
         }
     }

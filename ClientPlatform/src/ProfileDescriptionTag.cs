@@ -17,7 +17,7 @@ namespace ClientPlatform
         {
             _TagSignature = tagType;
             List<byte> newSignature = new List<byte>();
-            newSignature.AddRange(BitEndianConverter.GetBytes(tagType));
+            newSignature.AddRange(BigEndianConverter.GetBytes(tagType));
             newSignature.AddRange(new byte[4]);
             dataSignature = newSignature.ToArray();
         }
@@ -46,7 +46,7 @@ namespace ClientPlatform
 
             // The count includes the NUL terminator. "abc" is written as 4, then the 3 bytes, then
             // 0.
-            data.AddRange(BitEndianConverter.GetBytes((uint)(_ascii.Length + 1)));
+            data.AddRange(BigEndianConverter.GetBytes((uint)(_ascii.Length + 1)));
             data.AddRange(_ascii);
             data.Add(0x00);
             return data.ToArray();

@@ -17,7 +17,7 @@ namespace ClientPlatform
         {
             _TagSignature = tagSignature;
             List<byte> newSignature = new List<byte>();
-            newSignature.AddRange(BitEndianConverter.GetBytes(tagType));
+            newSignature.AddRange(BigEndianConverter.GetBytes(tagType));
             newSignature.AddRange(new byte[4]);
             dataSignature = newSignature.ToArray();
         }
@@ -48,7 +48,7 @@ namespace ClientPlatform
 
             // The count includes the NUL terminator, so an empty description writes a count of 1
             // and a single 0 byte.
-            data.AddRange(BitEndianConverter.GetBytes((uint)(_ascii.Length + 1)));
+            data.AddRange(BigEndianConverter.GetBytes((uint)(_ascii.Length + 1)));
             data.AddRange(_ascii);
             data.Add(0x00);
             return data.ToArray();

@@ -22,7 +22,7 @@ namespace ClientPlatform
         public ToneReproductionCurve(RGBW color)
         {
             List<byte> newSignature = new List<byte>();
-            newSignature.AddRange(BitEndianConverter.GetBytes(tagType));
+            newSignature.AddRange(BigEndianConverter.GetBytes(tagType));
             newSignature.AddRange(new byte[4]);
             dataSignature = newSignature.ToArray();
 
@@ -89,7 +89,7 @@ namespace ClientPlatform
             List<byte> data = new List<byte>();
             data.AddRange(dataSignature);
             // The point count must come before the points, because readers size the table from it.
-            data.AddRange(BitEndianConverter.GetBytes( Convert.ToUInt32(curvePoints.Length)));
+            data.AddRange(BigEndianConverter.GetBytes( Convert.ToUInt32(curvePoints.Length)));
             data.AddRange(GetCurveBytes());
             return data.ToArray();
         }
@@ -99,7 +99,7 @@ namespace ClientPlatform
             List<byte> data = new List<byte>();
             foreach (ushort point in curvePoints)
             {
-                data.AddRange(BitEndianConverter.GetBytes(point));
+                data.AddRange(BigEndianConverter.GetBytes(point));
             }
             return data.ToArray();
         }

@@ -5,7 +5,7 @@ namespace ClientPlatform
     /// <summary>
     /// Writes numbers in the byte order ICC profiles use: big-endian unless littleEndian is set.
     /// </summary>
-    public static class BitEndianConverter
+    public static class BigEndianConverter
     {
         public static byte[] GetBytes(uint value)
         {
