@@ -154,7 +154,7 @@ namespace ClientPlatform.Network_XMLRPC
         }
 
 
-        #region Responsellers
+        #region HDR Responses
 
         /// <summary>
         /// Each HDR response is kept in its property; MinCll and MinFall have no request and leave
@@ -210,6 +210,6 @@ namespace ClientPlatform.Network_XMLRPC
         {
             this.HdrMaxFall = value;
         }
-        #endregion Responsellers
+        #endregion HDR Responses
     }
 }

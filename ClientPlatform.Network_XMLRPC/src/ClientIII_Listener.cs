@@ -83,8 +83,7 @@ namespace ClientPlatform.Network_XMLRPC
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
 
-                        var commandResult = command.CommandResult;
-                        return commandResult.ToString();
+                        return command.CommandResult.ToString();
                     }
                     case "GetHdrEotf":
                     {
@@ -107,8 +106,7 @@ namespace ClientPlatform.Network_XMLRPC
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
 
-                        var commandResult = command.CommandResult;
-                        return commandResult.ToString();
+                        return command.CommandResult.ToString();
                     }
                     case "GetHdrPrimaries":
                     {
@@ -131,8 +129,7 @@ namespace ClientPlatform.Network_XMLRPC
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
 
-                        var commandResult = command.CommandResult;
-                        return commandResult.ToString();
+                        return command.CommandResult.ToString();
                     }
                     case "GetHdrWhitePoint":
                     {
@@ -158,8 +155,7 @@ namespace ClientPlatform.Network_XMLRPC
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
 
-                        var commandResult = command.CommandResult;
-                        return commandResult.ToString();
+                        return command.CommandResult.ToString();
                     }
                     case "GetHdrMaxL":
                     {
@@ -182,8 +178,7 @@ namespace ClientPlatform.Network_XMLRPC
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
 
-                        var commandResult = command.CommandResult;
-                        return commandResult.ToString();
+                        return command.CommandResult.ToString();
                     }
                     case "GetHdrMinL":
                     {
@@ -206,8 +201,7 @@ namespace ClientPlatform.Network_XMLRPC
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
 
-                        var commandResult = command.CommandResult;
-                        return commandResult.ToString();
+                        return command.CommandResult.ToString();
                     }
                     case "GetHdrMaxCll":
                     {
@@ -230,8 +224,7 @@ namespace ClientPlatform.Network_XMLRPC
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
 
-                        var commandResult = command.CommandResult;
-                        return commandResult.ToString();
+                        return command.CommandResult.ToString();
                     }
                     case "GetHdrMaxFall":
                     {
@@ -421,11 +414,11 @@ namespace ClientPlatform.Network_XMLRPC
                     case "SetValue":
                         // Name must arrive as an int and Value as a double. Both are truncated
                         // into ushort, for example 12.9 becomes 12 and 70000 becomes 4464.
-                        ushort value2Set = (ushort) (int)parameters["Name"];
+                        ushort valueNameToSet = (ushort) (int)parameters["Name"];
                         ushort newValue  = (ushort) (double) parameters["Value"];
 
                         command = new CalClientCommandAdapter(Commands.CmdSetValue);
-                        command.PatternData[PatternDataType.DDC_ValueName] = value2Set;
+                        command.PatternData[PatternDataType.DDC_ValueName] = valueNameToSet;
                         command.PatternData[PatternDataType.DDC_NewValue]  = newValue;
                         commandQueue.EnqueueSyncCommand(command);
                         command.ProcessingHandle.WaitOne();
@@ -557,10 +550,10 @@ namespace ClientPlatform.Network_XMLRPC
                     {
                         // Version values other than 2 or 4 leave the default version unchanged,
                         // and so does a missing key.
-                        int modelNumb = (int) parameter["Version"];
-                        if (modelNumb == 2)
+                        int version = (int) parameter["Version"];
+                        if (version == 2)
                             data.Version = ICC_Version.V2;
-                        else if (modelNumb == 4)
+                        else if (version == 4)
                             data.Version = ICC_Version.V4;
                     }
 
@@ -601,8 +594,7 @@ namespace ClientPlatform.Network_XMLRPC
                         commandSet.PatternData[PatternDataType.Ramp] = ramp;
                         commandQueue.EnqueueSyncCommand(commandSet);
                         commandSet.ProcessingHandle.WaitOne();
-                        ResponseCommands commandResult = commandSet.CommandResult;
-                        return commandResult.ToString();
+                        return commandSet.CommandResult.ToString();
 
                     case "Get":
                         var commandGet = new CalClientCommandAdapter(Commands.CmdGetLut);
@@ -638,55 +630,55 @@ namespace ClientPlatform.Network_XMLRPC
                 switch (commandName)
                 {
                     case "GetList":
-                        CalClientCommandAdapter command1 = new CalClientCommandAdapter(Commands.CmdGetMonitorsList);
-                        commandQueue.EnqueueSyncCommand(command1);
-                        command1.ProcessingHandle.WaitOne();
+                        CalClientCommandAdapter listCommand = new CalClientCommandAdapter(Commands.CmdGetMonitorsList);
+                        commandQueue.EnqueueSyncCommand(listCommand);
+                        listCommand.ProcessingHandle.WaitOne();
                         // Only the monitor names are returned and their ids are dropped.
                         // SetActiveProfile later maps a name back to its id.
-                        return command1.MonitorList.Values.ToArray<string>();
+                        return listCommand.MonitorList.Values.ToArray();
 
                     case "GetActiveProfile":
-                        CalClientCommandAdapter command2 = new CalClientCommandAdapter(Commands.CmdGetActiveMonitor);
-                        commandQueue.EnqueueSyncCommand(command2);
-                        command2.ProcessingHandle.WaitOne();
+                        CalClientCommandAdapter activeCommand = new CalClientCommandAdapter(Commands.CmdGetActiveMonitor);
+                        commandQueue.EnqueueSyncCommand(activeCommand);
+                        activeCommand.ProcessingHandle.WaitOne();
 
-                        return command2.CurrentMonitorID.Value;
+                        return activeCommand.CurrentMonitorID.Value;
 
                     case "SetActiveProfile":
                         string monitorName = (string)parameters["MonitorId"];
-                        CalClientCommandAdapter command3 = new CalClientCommandAdapter(Commands.CmdGetMonitorsList);
-                        commandQueue.EnqueueSyncCommand(command3);
-                        command3.ProcessingHandle.WaitOne();
-                        var sortedmonitors = command3.MonitorList.ToList();
+                        CalClientCommandAdapter monitorsCommand = new CalClientCommandAdapter(Commands.CmdGetMonitorsList);
+                        commandQueue.EnqueueSyncCommand(monitorsCommand);
+                        monitorsCommand.ProcessingHandle.WaitOne();
+                        var monitors = monitorsCommand.MonitorList.ToList();
                         // Looks up the id by exact, case-sensitive name. The first entry wins when
                         // names repeat.
-                        KeyValuePair<int, string> keyValuePair = sortedmonitors.FirstOrDefault(tempMon => tempMon.Value == monitorName);
+                        KeyValuePair<int, string> keyValuePair = monitors.FirstOrDefault(monitor => monitor.Value == monitorName);
                         if (keyValuePair.Value == monitorName)
                         {
-                            CalClientCommandAdapter command4 = new CalClientCommandAdapter(Commands.CmdSelectActiveMonitor);
-                            command4.PatternData[PatternDataType.MonitorID] = (int)keyValuePair.Key;
-                            commandQueue.EnqueueSyncCommand(command4);
-                            command4.ProcessingHandle.WaitOne();
-                            return command4.CommandResult.ToString();
+                            CalClientCommandAdapter selectCommand = new CalClientCommandAdapter(Commands.CmdSelectActiveMonitor);
+                            selectCommand.PatternData[PatternDataType.MonitorID] = keyValuePair.Key;
+                            commandQueue.EnqueueSyncCommand(selectCommand);
+                            selectCommand.ProcessingHandle.WaitOne();
+                            return selectCommand.CommandResult.ToString();
                         }
 
                         // With no matching name, the list command's result is returned, and no
                         // selection is made.
-                        return command3.CommandResult.ToString();
+                        return monitorsCommand.CommandResult.ToString();
 
                     case "SetSRGBProfile":
-                        CalClientCommandAdapter command5 = new CalClientCommandAdapter(Commands.CmdUseSrgbIcc);
-                        commandQueue.EnqueueSyncCommand(command5);
-                        command5.ProcessingHandle.WaitOne();
-                        return command5.CommandResult.ToString();
+                        CalClientCommandAdapter srgbCommand = new CalClientCommandAdapter(Commands.CmdUseSrgbIcc);
+                        commandQueue.EnqueueSyncCommand(srgbCommand);
+                        srgbCommand.ProcessingHandle.WaitOne();
+                        return srgbCommand.CommandResult.ToString();
 
                     case "ToggleFullScreenHDRPattern":
                         // Must be an XML-RPC double. Exactly 1 opens full screen, and any other
                         // value opens the normal window.
-                        double fullScreenBool = (double)parameters["FullScreen"];
+                        double fullScreen = (double)parameters["FullScreen"];
 
                         CalClientCommandAdapter command;
-                        if (fullScreenBool == 1)
+                        if (fullScreen == 1)
                             command = new CalClientCommandAdapter(Commands.CmdOpenFullScreenPatternWindow);
                         else
                             command = new CalClientCommandAdapter(Commands.CmdOpenNormalPatternWindow);
@@ -696,10 +688,10 @@ namespace ClientPlatform.Network_XMLRPC
                         return command.CommandResult.ToString();
 
                     case "TerminateHDRPatternWindow":
-                        CalClientCommandAdapter command6 = new CalClientCommandAdapter(Commands.CmdCloseHDR_PatternWindow);
-                        commandQueue.EnqueueSyncCommand(command6);
-                        command6.ProcessingHandle.WaitOne();
-                        return command6.CommandResult.ToString();
+                        CalClientCommandAdapter closeCommand = new CalClientCommandAdapter(Commands.CmdCloseHDR_PatternWindow);
+                        commandQueue.EnqueueSyncCommand(closeCommand);
+                        closeCommand.ProcessingHandle.WaitOne();
+                        return closeCommand.CommandResult.ToString();
 
                     default:
                         throw new ArgumentOutOfRangeException("commandName", "'" + commandName + "' is not supported");
@@ -721,20 +713,9 @@ namespace ClientPlatform.Network_XMLRPC
         [XmlRpcMethod("GetGenOptions")]
         public object GetGenOptions()
         {
-            XmlRpcStruct structResult1 = new XmlRpcStruct();
-            XmlRpcStruct structResult2 = new XmlRpcStruct();
-            XmlRpcStruct structResult3 = new XmlRpcStruct();
-            XmlRpcStruct structResult4 = new XmlRpcStruct();
-            XmlRpcStruct structResult5 = new XmlRpcStruct();
-            XmlRpcStruct structResult6 = new XmlRpcStruct();
-            XmlRpcStruct structResult7 = new XmlRpcStruct();
-            XmlRpcStruct structResult8 = new XmlRpcStruct();
-            XmlRpcStruct structResult9 = new XmlRpcStruct();
-            XmlRpcStruct structResult10 = new XmlRpcStruct();
-            XmlRpcStruct structResult11 = new XmlRpcStruct();
             // The reply is always eleven structs in fixed positions. Only index 9 carries real
             // settings.
-            XmlRpcStruct[] structResults = new[] { structResult1, structResult2, structResult3, structResult4, structResult5, structResult6, structResult7, structResult8, structResult9, structResult10, structResult11 };
+            XmlRpcStruct[] structResults = Enumerable.Range(0, 11).Select(i => new XmlRpcStruct()).ToArray();
 
             CalClientCommandAdapter command = new CalClientCommandAdapter(Commands.CmdGetPG_Settings);
             commandQueue.EnqueueSyncCommand(command);
@@ -843,19 +824,19 @@ namespace ClientPlatform.Network_XMLRPC
             string output = "";
 
             // Enumerates the keys through Hashtable. Key order is not defined.
-            foreach (object key in ((System.Collections.Hashtable)parameter).Keys)
+            foreach (object key in parameter.Keys)
             {
                 string parValue;
-                object tempObj = parameter[key];
+                object value = parameter[key];
 
                 // Strings are quoted so they can be told apart from numbers, for example Request
                 // "Get" logs as: Request: "Get" followed by a newline.
-                if (tempObj is string)
-                    parValue = string.Format("\"{0}\"", tempObj.ToString());
+                if (value is string)
+                    parValue = string.Format("\"{0}\"", value);
                 else
-                    parValue = tempObj.ToString();
+                    parValue = value.ToString();
 
-                output += string.Format("{0}: {1}\n", key.ToString(), parValue);
+                output += string.Format("{0}: {1}\n", key, parValue);
             }
 
             return output;
