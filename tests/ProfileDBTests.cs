@@ -65,9 +65,9 @@ namespace CalClient.Tests
             new SQLCE_ClientDBProvider(db);
 
             var info = new DB_ConnectInfo(db);
-            Assert.True(MonitorDBCheck.CheckDDCEnabledFeild(info));
+            Assert.True(MonitorDBCheck.CheckDDCEnabledField(info));
             Assert.True(MonitorDBCheck.CheckDisableICCField(info));
-            Assert.True(MonitorDBCheck.CheckReadOnlyProfileFeild(info));
+            Assert.True(MonitorDBCheck.CheckReadOnlyProfileField(info));
             DataRow monitor = Select(db, "SELECT * FROM Monitors WHERE Name=@value", "old monitor");
             Assert.Equal(true, monitor["DDC_Enabled"]);
             Assert.Equal(false, monitor["DisableICC"]);

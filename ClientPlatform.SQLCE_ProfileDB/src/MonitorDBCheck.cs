@@ -18,16 +18,16 @@ namespace ClientPlatform.SQLCE_ProfileDB
         /// </summary>
         public static void CheckDBConsistency(DB_ConnectInfo connectInfo)
         {
-            if (!CheckDDCEnabledFeild(connectInfo))
+            if (!CheckDDCEnabledField(connectInfo))
             {
-                if (!AddDDCEnabledFeild(connectInfo))
+                if (!AddDDCEnabledField(connectInfo))
                 {
                     throw new Exception("Could not add DDC enabled flag");
                 }
             }          
-            if (!CheckReadOnlyProfileFeild(connectInfo))
+            if (!CheckReadOnlyProfileField(connectInfo))
             {
-                if (!AddReadOnlyProfileFeild(connectInfo))
+                if (!AddReadOnlyProfileField(connectInfo))
                 {
                     throw new Exception("Could not add IsReadonly flag");
                 }
@@ -41,7 +41,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
             }
         }
 
-        public static bool CheckDDCEnabledFeild(DB_ConnectInfo connectInfo)
+        public static bool CheckDDCEnabledField(DB_ConnectInfo connectInfo)
         {
             // The Information_SCHEMA lookup returns one row when the column exists and none
             // otherwise, so the row count is the answer.
@@ -70,7 +70,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
 			}
 			return (dt.Rows.Count>0);
         }
-        public static bool CheckReadOnlyProfileFeild(DB_ConnectInfo connectInfo)
+        public static bool CheckReadOnlyProfileField(DB_ConnectInfo connectInfo)
         {
             string sql = "select * from Information_SCHEMA.columns where Table_name='Profiles' and column_name='Readonly'";
             DataTable dt = new DataTable();
@@ -89,76 +89,76 @@ namespace ClientPlatform.SQLCE_ProfileDB
         /// fills existing rows with 1, then makes it NOT NULL and sets a default. The NOT NULL step
         /// needs every row filled first, so this order matters.
         /// </summary>
-        public static bool AddDDCEnabledFeild(DB_ConnectInfo connectInfo)
+        public static bool AddDDCEnabledField(DB_ConnectInfo connectInfo)
         {
-            if (!CheckDDCEnabledFeild(connectInfo))
+            if (!CheckDDCEnabledField(connectInfo))
             {
-                string sql = "ALTER TABLE Monitors ADD column\tDDC_Enabled bit";
-                string sql2 = "UPDATE Monitors SET DDC_Enabled=1 WHERE DDC_Enabled is null";
-                string sql3 = "ALTER TABLE Monitors ALTER COLUMN DDC_Enabled bit NOT NULL";
-                string sql4 = "ALTER TABLE Monitors ALTER COLUMN DDC_Enabled SET DEFAULT 1";
-                int i = 0;
+                string addSql = "ALTER TABLE Monitors ADD column\tDDC_Enabled bit";
+                string fillSql = "UPDATE Monitors SET DDC_Enabled=1 WHERE DDC_Enabled is null";
+                string notNullSql = "ALTER TABLE Monitors ALTER COLUMN DDC_Enabled bit NOT NULL";
+                string defaultSql = "ALTER TABLE Monitors ALTER COLUMN DDC_Enabled SET DEFAULT 1";
+                int addResult = 0;
                 using (SqlCeConnection conn = new SqlCeConnection(connectInfo.ConnectionString))
                 {
-                    SqlCeCommand cmd = new SqlCeCommand(sql, conn);
+                    SqlCeCommand addCmd = new SqlCeCommand(addSql, conn);
                     conn.Open();
-                    // ExecuteNonQuery returns -1 for a DDL statement, so i == -1 means the ADD
-                    // ran.
-                    i = cmd.ExecuteNonQuery();
+                    // ExecuteNonQuery returns -1 for a DDL statement, so addResult == -1 means
+                    // the ADD ran.
+                    addResult = addCmd.ExecuteNonQuery();
                     conn.Close();
                 }
                 // The fill and constraint steps run on a second connection with no transaction. If
                 // one of them fails, the column stays added but nullable.
                 using (SqlCeConnection conn = new SqlCeConnection(connectInfo.ConnectionString))
                 {
-                    SqlCeCommand cmd = new SqlCeCommand(sql2, conn);
-                    SqlCeCommand cmd2 = new SqlCeCommand(sql3, conn);
-                    SqlCeCommand cmd3 = new SqlCeCommand(sql4, conn);
+                    SqlCeCommand fillCmd = new SqlCeCommand(fillSql, conn);
+                    SqlCeCommand notNullCmd = new SqlCeCommand(notNullSql, conn);
+                    SqlCeCommand defaultCmd = new SqlCeCommand(defaultSql, conn);
                     conn.Open();
-                    cmd.ExecuteNonQuery();
-                    cmd2.ExecuteNonQuery();
-                    cmd3.ExecuteNonQuery();
+                    fillCmd.ExecuteNonQuery();
+                    notNullCmd.ExecuteNonQuery();
+                    defaultCmd.ExecuteNonQuery();
                     conn.Close();
                 }
                 // The result reflects only the ADD step. A failure in the later three statements
                 // throws instead of returning false.
-                return (i == -1);
+                return (addResult == -1);
             }
             return true;
         }
 
         /// <summary>
-        /// Same sequence as AddDDCEnabledFeild, for Monitors.DisableICC. Existing rows are filled
+        /// Same sequence as AddDDCEnabledField, for Monitors.DisableICC. Existing rows are filled
         /// with 0 and new rows default to 0.
         /// </summary>
         public static bool AddDisableICCField(DB_ConnectInfo connectInfo)
         {
             if (!CheckDisableICCField(connectInfo))
             {
-                string sql = "ALTER TABLE Monitors ADD column\tDisableICC bit";
-                string sql2 = "UPDATE Monitors SET DisableICC=0 WHERE DisableICC is null";
-                string sql3 = "ALTER TABLE Monitors ALTER COLUMN DisableICC bit NOT NULL";
-                string sql4 = "ALTER TABLE Monitors ALTER COLUMN DisableICC SET DEFAULT 0";
-                int i = 0;
+                string addSql = "ALTER TABLE Monitors ADD column\tDisableICC bit";
+                string fillSql = "UPDATE Monitors SET DisableICC=0 WHERE DisableICC is null";
+                string notNullSql = "ALTER TABLE Monitors ALTER COLUMN DisableICC bit NOT NULL";
+                string defaultSql = "ALTER TABLE Monitors ALTER COLUMN DisableICC SET DEFAULT 0";
+                int addResult = 0;
                 using (SqlCeConnection conn = new SqlCeConnection(connectInfo.ConnectionString))
                 {
-                    SqlCeCommand cmd = new SqlCeCommand(sql, conn);
+                    SqlCeCommand addCmd = new SqlCeCommand(addSql, conn);
                     conn.Open();
-                    i = cmd.ExecuteNonQuery();
+                    addResult = addCmd.ExecuteNonQuery();
                     conn.Close();
                 }
                 using (SqlCeConnection conn = new SqlCeConnection(connectInfo.ConnectionString))
                 {
-                    SqlCeCommand cmd = new SqlCeCommand(sql2, conn);
-                    SqlCeCommand cmd2 = new SqlCeCommand(sql3, conn);
-                    SqlCeCommand cmd3 = new SqlCeCommand(sql4, conn);
+                    SqlCeCommand fillCmd = new SqlCeCommand(fillSql, conn);
+                    SqlCeCommand notNullCmd = new SqlCeCommand(notNullSql, conn);
+                    SqlCeCommand defaultCmd = new SqlCeCommand(defaultSql, conn);
                     conn.Open();
-                    cmd.ExecuteNonQuery();
-                    cmd2.ExecuteNonQuery();
-                    cmd3.ExecuteNonQuery();
+                    fillCmd.ExecuteNonQuery();
+                    notNullCmd.ExecuteNonQuery();
+                    defaultCmd.ExecuteNonQuery();
                     conn.Close();
                 }
-                return (i == -1);
+                return (addResult == -1);
             }
             return true;
         }
@@ -167,34 +167,34 @@ namespace ClientPlatform.SQLCE_ProfileDB
         /// Same sequence for Profiles.ReadOnly. Existing profiles are filled with 0 and new rows
         /// default to 0.
         /// </summary>
-        public static bool AddReadOnlyProfileFeild(DB_ConnectInfo connectInfo)
+        public static bool AddReadOnlyProfileField(DB_ConnectInfo connectInfo)
         {
-            if (!CheckReadOnlyProfileFeild(connectInfo))
+            if (!CheckReadOnlyProfileField(connectInfo))
             {
-                string sql = "ALTER TABLE Profiles ADD column\tReadOnly bit";
-                string sql2 = "UPDATE Profiles SET ReadOnly=0 WHERE ReadOnly is null";
-                string sql3 = "ALTER TABLE Profiles ALTER COLUMN ReadOnly bit NOT NULL";
-                string sql4 = "ALTER TABLE Profiles ALTER COLUMN ReadOnly SET DEFAULT 0";
-                int i = 0;
+                string addSql = "ALTER TABLE Profiles ADD column\tReadOnly bit";
+                string fillSql = "UPDATE Profiles SET ReadOnly=0 WHERE ReadOnly is null";
+                string notNullSql = "ALTER TABLE Profiles ALTER COLUMN ReadOnly bit NOT NULL";
+                string defaultSql = "ALTER TABLE Profiles ALTER COLUMN ReadOnly SET DEFAULT 0";
+                int addResult = 0;
                 using (SqlCeConnection conn = new SqlCeConnection(connectInfo.ConnectionString))
                 {
-                    SqlCeCommand cmd = new SqlCeCommand(sql, conn);
+                    SqlCeCommand addCmd = new SqlCeCommand(addSql, conn);
                     conn.Open();
-                    i = cmd.ExecuteNonQuery();
+                    addResult = addCmd.ExecuteNonQuery();
                     conn.Close();
                 }
                 using (SqlCeConnection conn = new SqlCeConnection(connectInfo.ConnectionString))
                 {
-                    SqlCeCommand cmd = new SqlCeCommand(sql2, conn);
-                    SqlCeCommand cmd2 = new SqlCeCommand(sql3, conn);
-                    SqlCeCommand cmd3 = new SqlCeCommand(sql4, conn);
+                    SqlCeCommand fillCmd = new SqlCeCommand(fillSql, conn);
+                    SqlCeCommand notNullCmd = new SqlCeCommand(notNullSql, conn);
+                    SqlCeCommand defaultCmd = new SqlCeCommand(defaultSql, conn);
                     conn.Open();
-                    cmd.ExecuteNonQuery();
-                    cmd2.ExecuteNonQuery();
-                    cmd3.ExecuteNonQuery();
+                    fillCmd.ExecuteNonQuery();
+                    notNullCmd.ExecuteNonQuery();
+                    defaultCmd.ExecuteNonQuery();
                     conn.Close();
                 }
-                return (i == -1);
+                return (addResult == -1);
             }
             return true;
         }

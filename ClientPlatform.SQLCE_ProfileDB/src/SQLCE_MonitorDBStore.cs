@@ -96,7 +96,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 SqlCeParameter serial = new SqlCeParameter("@serial", monitor.SerailNumber);
                 SqlCeParameter adapterName = new SqlCeParameter("@OriginalAdapterName", monitor.OsName);
                 SqlCeParameter usesEdid = new SqlCeParameter("@usesEdid", monitor.UsingEDID);
-                SqlCeParameter pnpib = new SqlCeParameter("@pnpid", monitor.PnPID);
+                SqlCeParameter pnpID = new SqlCeParameter("@pnpid", monitor.PnPID);
                 SqlCeParameter enableDDC = new SqlCeParameter("@enableDDC", monitor.MonitorDDC.Reliable);
                 SqlCeParameter disableICC = new SqlCeParameter("@disableICC", monitor.bDisableICC);
                 AppLogger.WriteDebugMessage(this, string.Format("Creating monitor record manufacturer '{0}', name '{1}, serial '{2}', adaptername '{3}', uses EDID '{4}', pnpID '{5}'",
@@ -106,7 +106,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 createMonitorCmd.Parameters.Add(serial);
                 createMonitorCmd.Parameters.Add(adapterName);
                 createMonitorCmd.Parameters.Add(usesEdid);
-                createMonitorCmd.Parameters.Add(pnpib);
+                createMonitorCmd.Parameters.Add(pnpID);
                 createMonitorCmd.Parameters.Add(enableDDC);
                 createMonitorCmd.Parameters.Add(disableICC);
                 _conn.Open();
@@ -144,7 +144,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
             // and name among rows that do not use EDID.
             if (string.IsNullOrWhiteSpace(monitor.PnPID))
             {
-                return FindNonEDIDMonitorByAdpater(monitor, ConnInfo);
+                return FindNonEDIDMonitorByAdapter(monitor, ConnInfo);
             }
             else
             {
@@ -152,7 +152,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
             }
         }
 
-        private static DataTable FindNonEDIDMonitorByAdpater(IMonitor monitor, DB_ConnectInfo connInfo)
+        private static DataTable FindNonEDIDMonitorByAdapter(IMonitor monitor, DB_ConnectInfo connInfo)
         {
             using (var _conn = new SqlCeConnection(connInfo.ConnectionString))
             {
@@ -226,7 +226,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 createProfile.ExecuteNonQuery();
                 // profileID here is the class field, not a local; it holds the last created
                 // profile's ID after this call.
-                profileID = (int)Convert.ToInt32(getID.ExecuteScalar());
+                profileID = Convert.ToInt32(getID.ExecuteScalar());
               
                 setActiveProfile.Parameters.AddWithValue("@MonitorID", MonitorID);
                 setActiveProfile.Parameters.AddWithValue("@profileID", profileID);
@@ -304,7 +304,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 createICC.Parameters.AddWithValue("@ver", icc.Version);
                 _conn.Open();
                 createICC.ExecuteNonQuery();
-                iccID = (int)Convert.ToInt32(getID.ExecuteScalar());
+                iccID = Convert.ToInt32(getID.ExecuteScalar());
                 _conn.Close();
             }
             return iccID;
@@ -327,7 +327,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 createLut.Parameters.Add(lutVal);
                 _conn.Open();
                 createLut.ExecuteNonQuery();
-                lutID = (int)Convert.ToInt32(getID.ExecuteScalar());
+                lutID = Convert.ToInt32(getID.ExecuteScalar());
 
                 _conn.Close();
                
@@ -573,7 +573,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 bool disable = false;
                 while (disReader.Read())
                 {
-                    disable = (bool)disReader.GetBoolean(0);
+                    disable = disReader.GetBoolean(0);
                     break;
                 }
 

@@ -130,30 +130,29 @@ namespace ClientPlatform.SQLCE_ProfileDB
             }
             using (SqlCeConnection conn = new SqlCeConnection(ConnInfo.ConnectionString))
             {
-                SqlCeCommand cmd = new SqlCeCommand("DELETE FROM VCP_Vals WHERE ProfileID=@profileID AND VCP_Code=@VCP_Code", conn);
-                SqlCeCommand cmd2 = new SqlCeCommand("INSERT into VCP_Vals (ProfileID, VCP_Code, VCP_Val) values (@ProfileID, @VCP_Code, @VCP_Val)", conn);
-                SqlCeCommand cmd3 = new SqlCeCommand("UPDATE Profiles SET LastUpdated=GETDATE() WHERE ProfileID=@ProfileID", conn);
-                cmd.Parameters.AddWithValue("@ProfileID", ProfileID);
-                cmd.Parameters.AddWithValue("@VCP_Code", vcpCode);
-                cmd3.Parameters.AddWithValue("@ProfileID", ProfileID);
+                SqlCeCommand deleteCmd = new SqlCeCommand("DELETE FROM VCP_Vals WHERE ProfileID=@profileID AND VCP_Code=@VCP_Code", conn);
+                SqlCeCommand insertCmd = new SqlCeCommand("INSERT into VCP_Vals (ProfileID, VCP_Code, VCP_Val) values (@ProfileID, @VCP_Code, @VCP_Val)", conn);
+                SqlCeCommand lastUpdatedCmd = new SqlCeCommand("UPDATE Profiles SET LastUpdated=GETDATE() WHERE ProfileID=@ProfileID", conn);
+                deleteCmd.Parameters.AddWithValue("@ProfileID", ProfileID);
+                deleteCmd.Parameters.AddWithValue("@VCP_Code", vcpCode);
+                lastUpdatedCmd.Parameters.AddWithValue("@ProfileID", ProfileID);
                 conn.Open();
-                cmd.ExecuteNonQuery();                
-                    byte capCode = vcpCode;
+                deleteCmd.ExecuteNonQuery();                
                     UInt16 vcpVal = 0;
                     UInt16 maxVal = 0;
                     UInt16 minVal = 0;
                     // Only vcpVal is stored. The max, min and flags values read back are not
                     // saved.
                     UInt16 flags = 1;
-                    if (!ddcObj.ExcludedCaps.Contains(capCode) && ddcObj.GetLLCapVals(capCode, ref vcpVal, ref maxVal, ref flags, ref minVal))
+                    if (!ddcObj.ExcludedCaps.Contains(vcpCode) && ddcObj.GetLLCapVals(vcpCode, ref vcpVal, ref maxVal, ref flags, ref minVal))
                     {
-                        cmd2.Parameters.Clear();
-                        cmd2.Parameters.AddWithValue("@ProfileID", ProfileID);
-                        cmd2.Parameters.AddWithValue("@VCP_Code", vcpCode);
-                        cmd2.Parameters.AddWithValue("@VCP_Val", vcpVal);
-                        cmd2.ExecuteNonQuery();
+                        insertCmd.Parameters.Clear();
+                        insertCmd.Parameters.AddWithValue("@ProfileID", ProfileID);
+                        insertCmd.Parameters.AddWithValue("@VCP_Code", vcpCode);
+                        insertCmd.Parameters.AddWithValue("@VCP_Val", vcpVal);
+                        insertCmd.ExecuteNonQuery();
                     }                
-                cmd3.ExecuteNonQuery();
+                lastUpdatedCmd.ExecuteNonQuery();
                 conn.Close();
             }
             return (true);
@@ -218,16 +217,16 @@ namespace ClientPlatform.SQLCE_ProfileDB
             }
             using (SqlCeConnection conn = new SqlCeConnection(this.ConnInfo.ConnectionString))
             {
-                SqlCeCommand cmd = new SqlCeCommand("UPDATE LUTs SET LUTs.LUT_Data=@lutData, CreationDate=GETDATE() WHERE LUTs.LUT_DataID=@dataID", conn);
-                SqlCeCommand cmd4 = new SqlCeCommand("UPDATE Profiles SET LastUpdated=GETDATE() WHERE ProfileID=@ProfileID", conn);
+                SqlCeCommand updateLutCmd = new SqlCeCommand("UPDATE LUTs SET LUTs.LUT_Data=@lutData, CreationDate=GETDATE() WHERE LUTs.LUT_DataID=@dataID", conn);
+                SqlCeCommand lastUpdatedCmd = new SqlCeCommand("UPDATE Profiles SET LastUpdated=GETDATE() WHERE ProfileID=@ProfileID", conn);
                 SqlCeParameter lutDataParam = new SqlCeParameter("@lutData", SqlDbType.VarBinary, 8000);
                 lutDataParam.Value = rampData.ToBytes();
-                cmd.Parameters.AddWithValue("@dataID", this.RampID);
-                cmd.Parameters.Add(lutDataParam);                
-                cmd4.Parameters.AddWithValue("@ProfileID", this.ProfileID);
+                updateLutCmd.Parameters.AddWithValue("@dataID", this.RampID);
+                updateLutCmd.Parameters.Add(lutDataParam);                
+                lastUpdatedCmd.Parameters.AddWithValue("@ProfileID", this.ProfileID);
                 conn.Open();
-                cmd.ExecuteNonQuery();
-                cmd4.ExecuteNonQuery();
+                updateLutCmd.ExecuteNonQuery();
+                lastUpdatedCmd.ExecuteNonQuery();
                 conn.Close();
             }
             // The in-memory ramp and timestamp change only after both updates succeed. LastUpdated
@@ -267,14 +266,14 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 // monitorID is an int and the flag is a literal 1 or 0, so the concatenated SQL
                 // carries only numbers.
                 SqlCeCommand cmd_addDDCStatus_Monitor = new SqlCeCommand("UPDATE Monitors SET DDC_Enabled=" + ((ddcObj.DDC_Enabled) ? "1" : "0") + " WHERE MonitorID=" + monitorID, conn);                
-                SqlCeCommand cmd = new SqlCeCommand("DELETE FROM VCP_Vals WHERE ProfileID=@profileID", conn);
-                SqlCeCommand cmd2 = new SqlCeCommand("INSERT into VCP_Vals (ProfileID, VCP_Code, VCP_Val) values (@ProfileID, @VCP_Code, @VCP_Val)", conn);
-                SqlCeCommand cmd3 = new SqlCeCommand("UPDATE Profiles SET LastUpdated=GETDATE() WHERE ProfileID=@ProfileID", conn);
-                cmd.Parameters.AddWithValue("@ProfileID", this.ProfileID);                
-                cmd3.Parameters.AddWithValue("@ProfileID", this.ProfileID);
+                SqlCeCommand deleteCmd = new SqlCeCommand("DELETE FROM VCP_Vals WHERE ProfileID=@profileID", conn);
+                SqlCeCommand insertCmd = new SqlCeCommand("INSERT into VCP_Vals (ProfileID, VCP_Code, VCP_Val) values (@ProfileID, @VCP_Code, @VCP_Val)", conn);
+                SqlCeCommand lastUpdatedCmd = new SqlCeCommand("UPDATE Profiles SET LastUpdated=GETDATE() WHERE ProfileID=@ProfileID", conn);
+                deleteCmd.Parameters.AddWithValue("@ProfileID", this.ProfileID);                
+                lastUpdatedCmd.Parameters.AddWithValue("@ProfileID", this.ProfileID);
                 conn.Open();
                 cmd_addDDCStatus_Monitor.ExecuteNonQuery();
-                cmd.ExecuteNonQuery();
+                deleteCmd.ExecuteNonQuery();
                 foreach (var item in ddcObj.VCP_Description.HexDecoded)
                 {
                     byte capCode;
@@ -288,16 +287,16 @@ namespace ClientPlatform.SQLCE_ProfileDB
                         UInt16 flags = 1;
                         if (!ddcObj.ExcludedCaps.Contains(capCode) && ddcObj.GetLLCapVals(capCode, ref vcpVal, ref maxVal, ref flags, ref minVal))
                         {
-                            cmd2.Parameters.Clear();
-                            cmd2.Parameters.AddWithValue("@ProfileID", ProfileID);
-                            cmd2.Parameters.AddWithValue("@VCP_Code", capCode);
-                            cmd2.Parameters.AddWithValue("@VCP_Val", vcpVal);
-                            cmd2.ExecuteNonQuery();
+                            insertCmd.Parameters.Clear();
+                            insertCmd.Parameters.AddWithValue("@ProfileID", ProfileID);
+                            insertCmd.Parameters.AddWithValue("@VCP_Code", capCode);
+                            insertCmd.Parameters.AddWithValue("@VCP_Val", vcpVal);
+                            insertCmd.ExecuteNonQuery();
                         }
                     }
                 }
                 
-                cmd3.ExecuteNonQuery();
+                lastUpdatedCmd.ExecuteNonQuery();
                 conn.Close();
             }
             LastUpdated = DateTime.Now;
@@ -338,15 +337,15 @@ namespace ClientPlatform.SQLCE_ProfileDB
             {
                 using (SqlCeConnection conn = new SqlCeConnection(this.ConnInfo.ConnectionString))
                 {
-                    SqlCeCommand cmd = new SqlCeCommand("UPDATE ICCs SET ICC_Data=@iccData, ICC_Version=@ver, CreationDate=GETDATE() WHERE ICC_DataID=@dataID", conn);
-                    SqlCeCommand cmd4 = new SqlCeCommand("UPDATE Profiles SET LastUpdated=GETDATE() WHERE ProfileID=@ProfileID", conn);
-                    cmd.Parameters.AddWithValue("@iccData", ICC_Bytes);
-                    cmd.Parameters.AddWithValue("@ver", iccVer);
-                    cmd.Parameters.AddWithValue("@dataID", this.ICC_ID);                    
-                    cmd4.Parameters.AddWithValue("@ProfileID", this.ProfileID);
+                    SqlCeCommand updateIccCmd = new SqlCeCommand("UPDATE ICCs SET ICC_Data=@iccData, ICC_Version=@ver, CreationDate=GETDATE() WHERE ICC_DataID=@dataID", conn);
+                    SqlCeCommand lastUpdatedCmd = new SqlCeCommand("UPDATE Profiles SET LastUpdated=GETDATE() WHERE ProfileID=@ProfileID", conn);
+                    updateIccCmd.Parameters.AddWithValue("@iccData", ICC_Bytes);
+                    updateIccCmd.Parameters.AddWithValue("@ver", iccVer);
+                    updateIccCmd.Parameters.AddWithValue("@dataID", this.ICC_ID);                    
+                    lastUpdatedCmd.Parameters.AddWithValue("@ProfileID", this.ProfileID);
                     conn.Open();
-                    cmd.ExecuteNonQuery();
-                    cmd4.ExecuteNonQuery();
+                    updateIccCmd.ExecuteNonQuery();
+                    lastUpdatedCmd.ExecuteNonQuery();
                 }
             }
             Parent.CurrentICC_Bytes = ICC_Bytes;
