@@ -49,13 +49,13 @@ namespace ClientPlatform.WindowsClientPlatform
         {
             var edids = new List<EDID_DisplayDetails>();
             RegistryKey rkParent = Registry.LocalMachine;
-            bool bResult = false;
+            bool openFailed = false;
 
-            // A failed open sets bResult and an empty list is returned instead of throwing.
+            // A failed open sets openFailed and an empty list is returned instead of throwing.
             try { rkParent = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\DISPLAY"); }
-            catch { bResult = true; }
+            catch { openFailed = true; }
 
-            if (!bResult & rkParent != null)
+            if (!openFailed & rkParent != null)
             {
                 foreach (string sName in rkParent.GetSubKeyNames())
                 {
@@ -79,31 +79,31 @@ namespace ClientPlatform.WindowsClientPlatform
                                 if (subKeyNames.Contains("Device Parameters"))
                                 {
                                     RegistryKey dParam = rkTarget.OpenSubKey("Device Parameters");
-                                    string sManuf = "";
+                                    string sSerial = "";
                                     uint sInt = 0;
                                     string sModel = "";
                                     string manufact = "";
-                                    int yearManuc = 0;
-                                    int weekManuc = 0;
+                                    int yearOfManufacture = 0;
+                                    int weekOfManufacture = 0;
                                     // An 18-byte descriptor begins with three zero bytes and a tag
                                     // byte; these strings find the 0xFF and 0xFC tags.
-                                    string stringNameIdent = new string(new char[] { (char)0x0, (char)0x0, (char)0x0, (char)0xFF });
-                                    string stringSerialNumberIdent = new string(new char[] { (char)0x0, (char)0x0, (char)0x0, (char)0xFC });
+                                    string serialNumberIdent = new string(new char[] { (char)0x0, (char)0x0, (char)0x0, (char)0xFF });
+                                    string monitorNameIdent = new string(new char[] { (char)0x0, (char)0x0, (char)0x0, (char)0xFC });
 
                                     byte[] rawEDID = dParam.GetValue("EDID") as byte[];
 
                                     if (rawEDID != null)
                                     {
                                         // Convert from edi structure (Integer Values) into Actual week and year of manufacturere 
-                                        weekManuc = (int)rawEDID[16];
+                                        weekOfManufacture = rawEDID[16];
                                         // EDID stores the year as an offset from 1990, e.g. byte
                                         // 17 = 25 gives 2015.
-                                        yearManuc = (int)(rawEDID[17] + 1990);
+                                        yearOfManufacture = rawEDID[17] + 1990;
                                         // monitor Identification grab EDID Block Description 8th and 9th bytes must be pulled together 
                                         UInt16 manufCode = (UInt16)((rawEDID[8] << 8) + rawEDID[9]);
                                         // serial number, stored least significant byte first
                                         sInt = (uint)(rawEDID[12] + (rawEDID[13] << 8) + (rawEDID[14] << 16) + (rawEDID[15] << 24));
-                                        manufact = DecodeManucaturer(manufCode);
+                                        manufact = DecodeManufacturer(manufCode);
 
                                         // checking bytes from 54-125 for the blocks we need. Monitor Name and Serial Number.
                                         // Latin-1 turns each byte into the char of the same value, whatever the
@@ -115,14 +115,14 @@ namespace ClientPlatform.WindowsClientPlatform
                                                                                      latin1.GetString(rawEDID, 108, 18) })
                                         {
                                             // If there is a String of data with a 0xFF as a descriptor we have the Serial Number.
-                                            if (identifier.Contains(stringNameIdent))
+                                            if (identifier.Contains(serialNumberIdent))
                                             {
                                                 // Text starts after the 4-byte descriptor header;
                                                 // padding zeros are dropped and whitespace trimmed.
-                                                sManuf = identifier.Substring(4).Replace("\0", "").Trim();
+                                                sSerial = identifier.Substring(4).Replace("\0", "").Trim();
                                             }
                                             // If there is a String of data with a 0xFC as a descriptor we have the Monitor Name.
-                                            if (identifier.Contains(stringSerialNumberIdent))
+                                            if (identifier.Contains(monitorNameIdent))
                                             {
                                                 sModel = identifier.Substring(4).Replace("\0", "").Trim();
                                             }
@@ -133,7 +133,7 @@ namespace ClientPlatform.WindowsClientPlatform
                                     {
                                         // The instance key name becomes PnPID and the vendor-model
                                         // key name becomes MonitorID.
-                                        var monitorEDID = new EDID_DisplayDetails(rawEDID, sSubName, sManuf, sInt, sModel, sName, manufact, yearManuc, weekManuc, driverKey);
+                                        var monitorEDID = new EDID_DisplayDetails(rawEDID, sSubName, sSerial, sInt, sModel, sName, manufact, yearOfManufacture, weekOfManufacture, driverKey);
                                         edids.Add(monitorEDID);
                                         //byte comparison debug
                                         string bytes = string.Join<byte>(",", rawEDID);
@@ -175,7 +175,7 @@ namespace ClientPlatform.WindowsClientPlatform
         /// <summary>
         /// Each 5-bit value 1 to 26 maps to A to Z by adding 64, e.g. 1 gives 'A'.
         /// </summary>
-        private static string DecodeManucaturer(ushort manufacturerCode)
+        private static string DecodeManufacturer(ushort manufacturerCode)
         {
             int alpha1;
             int alpha2;

@@ -58,7 +58,7 @@ namespace ClientPlatform.WindowsClientPlatform
             }
             
             // debug display info
-            AppLogger.WriteDebugMessage(null, FormatRegistyrListForDebug(monitorDetails));
+            AppLogger.WriteDebugMessage(null, FormatRegistryListForDebug(monitorDetails));
 
             AppLogger.WriteDebugMessage(null, "Returning Monitors");
             foreach (var monitor in monitorList)
@@ -103,15 +103,15 @@ namespace ClientPlatform.WindowsClientPlatform
         private static List<DISPLAY_DEVICE> Get_EnumDisplayDevices_Monitors()
         {
             String device = null; // device name
-            uint devNum =1;
+            uint enumFlags =1;
             DISPLAY_DEVICE d = new DISPLAY_DEVICE();
             uint iDevNum = 0;
             // cb must hold the struct size before every call, or the API rejects the struct.
             d.cb = Marshal.SizeOf(d);
             var monitorDisplaysList = new List<DISPLAY_DEVICE>();
-            AppLogger.WriteDebugMessage(null, $"Enum for '{device}', '{iDevNum}', '{devNum}'");
+            AppLogger.WriteDebugMessage(null, $"Enum for '{device}', '{iDevNum}', '{enumFlags}'");
             AppLogger.WriteDebugMessage(null, FormatDeviceInfoForDebug(d));
-            while (EnumDisplayDevices(device, iDevNum, ref d, devNum))
+            while (EnumDisplayDevices(device, iDevNum, ref d, enumFlags))
             {
                 AppLogger.WriteDebugMessage(null, $"**Enum Loop {iDevNum}:");
                 AppLogger.WriteDebugMessage(null, FormatDeviceInfoForDebug(d));
@@ -121,7 +121,7 @@ namespace ClientPlatform.WindowsClientPlatform
                 {
                     // Passing the adapter name with index 0 overwrites d with the adapter's first
                     // monitor, so only one monitor per adapter is seen.
-                    EnumDisplayDevices(d.DeviceName, 0, ref d, devNum); // More information about the monitor.
+                    EnumDisplayDevices(d.DeviceName, 0, ref d, enumFlags); // More information about the monitor.
                     AppLogger.WriteDebugMessage(null, FormatDeviceInfoForDebug(d));
                     // Only monitors attached to the desktop are kept; inactive ones would have no
                     // matching screen.
@@ -138,7 +138,7 @@ namespace ClientPlatform.WindowsClientPlatform
                 device = null;
                 d.cb = Marshal.SizeOf(d);
                 iDevNum++;
-                AppLogger.WriteDebugMessage(null, $"Doing Enum for '{device}', '{iDevNum}', '{devNum}'");
+                AppLogger.WriteDebugMessage(null, $"Doing Enum for '{device}', '{iDevNum}', '{enumFlags}'");
                 AppLogger.WriteDebugMessage(null, FormatDeviceInfoForDebug(d));
             }
             return monitorDisplaysList;
@@ -179,7 +179,7 @@ namespace ClientPlatform.WindowsClientPlatform
         }
 
 
-        private static string FormatRegistyrListForDebug(List<EDID_DisplayDetails> displays)
+        private static string FormatRegistryListForDebug(List<EDID_DisplayDetails> displays)
         {
             var message = new System.Text.StringBuilder("List from Registry");
             bool firstTime = true;

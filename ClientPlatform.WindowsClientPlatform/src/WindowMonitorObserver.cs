@@ -37,7 +37,7 @@ namespace ClientPlatform.WindowsClientPlatform
         private bool _disposed;
         
 
-        public WindowMonitorObserver(IClientDBProvider dbProvider) : base()
+        public WindowMonitorObserver(IClientDBProvider dbProvider)
         {
             try
             {
@@ -216,20 +216,20 @@ namespace ClientPlatform.WindowsClientPlatform
                 {
                     // get the current monitor info
                     var monitorInitList = Monitors.GetMonitors();
-                    var currentMonitorList = AvailableMonitors.ToList<IMonitor>();
+                    var currentMonitorList = AvailableMonitors.ToList();
                     List<IMonitor> newMonitorList = new List<IMonitor>();
                     bool newMonitorDetected = false;
                     // go through the new list of monitors and see which already exist and which don't
-                    foreach (var tempLwMon in monitorInitList)
+                    foreach (var monitorInit in monitorInitList)
                     {
                         // Monitors are matched by device id so existing ones keep their state and
                         // handlers.
-                        var matchingCurrentMonitor = currentMonitorList.FirstOrDefault(mon => mon.DeviceID == tempLwMon.CurrentDevice.DeviceID);
+                        var matchingCurrentMonitor = currentMonitorList.FirstOrDefault(mon => mon.DeviceID == monitorInit.CurrentDevice.DeviceID);
 
                         if (matchingCurrentMonitor == null)
                         {
                             // it's a new monitor, so add a new monitor class for it
-                            var tempMonitor = new Monitor(DB_Provider, tempLwMon, true);
+                            var tempMonitor = new Monitor(DB_Provider, monitorInit, true);
                             tempMonitor.LutChanged += this.MonitorLUTChanged;
                             tempMonitor.MonitorDDC.DDC_ValsChanged += MonitorDDC_DDC_ValsChanged;
                             newMonitorDetected = true;
