@@ -93,10 +93,10 @@ namespace CalClient
         /// <param name="e">The new and old values for the property</param>
         private static void UpdateSelectedItemCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {// This method called automatically when the selected pattern changes
-            (d as BrightnessContrastPatternControl).UpdateSeletedItem(e);
+            (d as BrightnessContrastPatternControl).UpdateSelectedItem(e);
         }
 
-        private void UpdateSeletedItem(DependencyPropertyChangedEventArgs e)
+        private void UpdateSelectedItem(DependencyPropertyChangedEventArgs e)
         {// This method called automatically when the selected pattern changes
             // Only SourcePattern values are handled. Null or any other ISourcePattern leaves the
             // current blocks and title showing.

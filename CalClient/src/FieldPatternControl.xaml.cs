@@ -14,7 +14,7 @@ namespace CalClient
     /// </summary>
     public partial class FieldPatternControl : UserControl, IPatternControl, INotifyPropertyChanged, IDisposable
     {
-        #region Dependancy Properties
+        #region Dependency Properties
 
         /// <summary>
         /// Dependency Property supporting the CurrentPattern Property
@@ -32,7 +32,7 @@ namespace CalClient
            new FrameworkPropertyMetadata(new PropertyChangedCallback(UpdateTitleFromPattern)));
 
 
-        #endregion Dependancy Properties
+        #endregion Dependency Properties
 
         #region Constructor
 
@@ -228,7 +228,7 @@ namespace CalClient
 
             System.Windows.Media.VisualTreeHelper.GetParent(this);
             // ActualWidth and ActualHeight are 0 before the first layout, so 1920x1080 is assumed.
-            // GetRectangeSize repeats the same fallback, and the two must agree.
+            // GetRectangleSize repeats the same fallback, and the two must agree.
             double actualWidth = this.ActualWidth > 0 ? this.ActualWidth : 1920;
             double actualHeight = this.ActualHeight > 0 ? this.ActualHeight : 1080;
 
@@ -237,11 +237,11 @@ namespace CalClient
 
             int widthMargin;
             int heightMargin;
-            GetRectangeSize(windowSize, widthRatio, totalArea, out widthMargin, out heightMargin);
+            GetRectangleSize(windowSize, widthRatio, totalArea, out widthMargin, out heightMargin);
 
             int gutterWidthMargin;
             int gutterHeightMargin;
-            GetRectangeSize(windowSize + bonusMargin, widthRatio, totalArea, out gutterWidthMargin, out gutterHeightMargin);
+            GetRectangleSize(windowSize + bonusMargin, widthRatio, totalArea, out gutterWidthMargin, out gutterHeightMargin);
 
             GutterGrid.Margin = new Thickness(gutterWidthMargin, gutterHeightMargin, gutterWidthMargin, gutterHeightMargin);
             // The subtraction assumes SwatchGrid is laid out inside GutterGrid, so its margin is
@@ -249,7 +249,7 @@ namespace CalClient
             SwatchGrid.Margin = new Thickness(widthMargin - gutterWidthMargin, heightMargin - gutterHeightMargin, widthMargin - gutterWidthMargin, heightMargin - gutterHeightMargin);
         }
 
-        private void GetRectangeSize(int targetArea, double widthRatio, double totalArea, out int widthMargin, out int heightMargin)
+        private void GetRectangleSize(int targetArea, double widthRatio, double totalArea, out int widthMargin, out int heightMargin)
         {
             double actualWidth = this.ActualWidth > 0 ? this.ActualWidth : 1920;
             double actualHeight = this.ActualHeight > 0 ? this.ActualHeight : 1080;
@@ -280,16 +280,16 @@ namespace CalClient
 
             // The same flag is passed for all three channels, and it is set only for video-level
             // patterns whose levels are not expanded.
-            bool expandRed = false;
+            bool isVideoLevel = false;
             if (expand == false
                 && pattern.IsVideoLevel == true)
             {
-                expandRed = true;
+                isVideoLevel = true;
             }
 
-            byte Red = (byte)Utility.GetBitFromPercent(r1, true, expandRed);
-            byte Green = (byte)Utility.GetBitFromPercent(g1, true, expandRed);
-            byte Blue = (byte)Utility.GetBitFromPercent(b1, true, expandRed);
+            byte Red = (byte)Utility.GetBitFromPercent(r1, true, isVideoLevel);
+            byte Green = (byte)Utility.GetBitFromPercent(g1, true, isVideoLevel);
+            byte Blue = (byte)Utility.GetBitFromPercent(b1, true, isVideoLevel);
 
             return new SolidColorBrush(Color.FromRgb(Red, Green, Blue));
         }
@@ -312,13 +312,13 @@ namespace CalClient
             // Patterns that are not RGB always render a black swatch.
             if (rgbPattern != null)
             {
-                bool v = pattern.IsVideoLevel;
-                bool x = rgbPattern.Is8Bit;
+                bool isVideoLevel = pattern.IsVideoLevel;
+                bool is8Bit = rgbPattern.Is8Bit;
 
                 patternColor = Color.FromRgb(
-                    (byte)Utility.PercentToPCLevelByte(rgbPattern.RedLevel, x, v, expand),
-                    (byte)Utility.PercentToPCLevelByte(rgbPattern.GreenLevel, x, v, expand),
-                    (byte)Utility.PercentToPCLevelByte(rgbPattern.BlueLevel, x, v, expand));
+                    (byte)Utility.PercentToPCLevelByte(rgbPattern.RedLevel, is8Bit, isVideoLevel, expand),
+                    (byte)Utility.PercentToPCLevelByte(rgbPattern.GreenLevel, is8Bit, isVideoLevel, expand),
+                    (byte)Utility.PercentToPCLevelByte(rgbPattern.BlueLevel, is8Bit, isVideoLevel, expand));
 
             }
 
@@ -357,7 +357,6 @@ namespace CalClient
                 double patternR = Utility.GetPercentActualFromBit(rgbPattern.RedLevel, rgbPattern.Is8Bit, rgbPattern.IsVideoLevel) / 100.0;
                 double patternG = Utility.GetPercentActualFromBit(rgbPattern.GreenLevel, rgbPattern.Is8Bit, rgbPattern.IsVideoLevel) / 100.0;
                 double patternB = Utility.GetPercentActualFromBit(rgbPattern.BlueLevel, rgbPattern.Is8Bit, rgbPattern.IsVideoLevel) / 100.0;
-                bool is8Bit = rgbPattern.Is8Bit;
 
                 // Then get the luminance
                 const double lumaR = 0.22;

@@ -129,7 +129,7 @@ namespace CalClient
             switch (e.PropertyName)
             {
                 case "CurrentPattern":
-                    UpdateSeletedItem(PatternSettings.CurrentPattern);
+                    UpdateSelectedItem(PatternSettings.CurrentPattern);
                     break;
                 case "UseICC":
                     UpdatePatternImage();
@@ -175,7 +175,7 @@ namespace CalClient
         /// <summary>
         /// Updates the seleted pattern
         /// </summary>
-        private void UpdateSeletedItem(ISourcePattern newPattern)
+        private void UpdateSelectedItem(ISourcePattern newPattern)
         {
             if (newPattern != null)
             {

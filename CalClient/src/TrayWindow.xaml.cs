@@ -53,7 +53,7 @@ namespace CalClient
 
 		public const int DBT_DEVNODES_CHANGED = 0x0007;
 
-		private readonly IntPtr _ScreenStateNotify1, _ScreenStateNotify2, _DeviceChangedNotify;
+		private readonly IntPtr _ConsoleDisplayStateNotify, _MonitorPowerOnNotify, _DeviceChangedNotify;
 		private HwndSource _HwndSource;
 		#endregion
 
@@ -90,8 +90,8 @@ namespace CalClient
 
 			// Each registration returns its own handle, which the finalizer passes back to
 			// unregister. Both settings arrive as WM_POWERBROADCAST with PBT_POWERSETTINGCHANGE.
-			_ScreenStateNotify1 = RegisterPowerSettingNotification(handle, ref GUID_CONSOLE_DISPLAY_STATE, DEVICE_NOTIFY_WINDOW_HANDLE);
-			_ScreenStateNotify2 = RegisterPowerSettingNotification(handle, ref GUID_MONITOR_POWER_ON, DEVICE_NOTIFY_WINDOW_HANDLE);
+			_ConsoleDisplayStateNotify = RegisterPowerSettingNotification(handle, ref GUID_CONSOLE_DISPLAY_STATE, DEVICE_NOTIFY_WINDOW_HANDLE);
+			_MonitorPowerOnNotify = RegisterPowerSettingNotification(handle, ref GUID_MONITOR_POWER_ON, DEVICE_NOTIFY_WINDOW_HANDLE);
 
 			_HwndSource = HwndSource.FromHwnd(handle);
 			_HwndSource.AddHook(WndProc);
@@ -103,8 +103,8 @@ namespace CalClient
 		~TrayWindow()
 		{
 			_HwndSource.RemoveHook(WndProc);
-			UnregisterPowerSettingNotification(_ScreenStateNotify1);
-			UnregisterPowerSettingNotification(_ScreenStateNotify2);
+			UnregisterPowerSettingNotification(_ConsoleDisplayStateNotify);
+			UnregisterPowerSettingNotification(_MonitorPowerOnNotify);
 		}
 		#endregion
 
