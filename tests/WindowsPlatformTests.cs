@@ -38,7 +38,7 @@ namespace CalClient.Tests
                 IMonitor withEdid = observer.AvailableMonitors[0], without = observer.AvailableMonitors[1];
                 Assert.True(withEdid.UsingEDID);
                 Assert.Equal("LG ULTRAFINE", withEdid.Name);
-                Assert.Equal("312NTAB1C245", withEdid.SerailNumber);
+                Assert.Equal("312NTAB1C245", withEdid.SerialNumber);
                 Assert.Equal(123456u, EDID_DisplayDetails.GetMonitorDetails().Single().SerialNumberInt);
                 Assert.Equal("GSM", withEdid.Manufacturer);
                 Assert.Equal("5&1a2b3c&0&uid256", withEdid.PnPID);

@@ -102,11 +102,11 @@ namespace CL3EventAggregator
                 return false;
             }
 
-            foreach (var keyValuePair in GetSupportedHandlers(message))
+            foreach (var handler in GetSupportedHandlers(message))
             {
                 // An exception from a handler propagates out of Publish and skips the remaining
                 // dispatchers.
-                keyValuePair.Invoke(target, new[] { message });
+                handler.Invoke(target, new[] { message });
             }
 
             return true;

@@ -93,14 +93,14 @@ namespace ClientPlatform.SQLCE_ProfileDB
                 SqlCeCommand createMonitorCmd = new SqlCeCommand("INSERT INTO monitors (name, serial, manufacturer, OriginalAdapterName, UsesEDID, pnpid, DDC_Enabled, DisableICC)  VALUES (@name, @serial, @Manufacturer, @OriginalAdapterName, @usesEdid, @pnpid, @enableDDC, @disableICC)", _conn);
                 SqlCeParameter manufacturer = new SqlCeParameter("@manufacturer", monitor.Manufacturer);
                 SqlCeParameter name = new SqlCeParameter("@name", monitor.Name);
-                SqlCeParameter serial = new SqlCeParameter("@serial", monitor.SerailNumber);
+                SqlCeParameter serial = new SqlCeParameter("@serial", monitor.SerialNumber);
                 SqlCeParameter adapterName = new SqlCeParameter("@OriginalAdapterName", monitor.OsName);
                 SqlCeParameter usesEdid = new SqlCeParameter("@usesEdid", monitor.UsingEDID);
                 SqlCeParameter pnpID = new SqlCeParameter("@pnpid", monitor.PnPID);
                 SqlCeParameter enableDDC = new SqlCeParameter("@enableDDC", monitor.MonitorDDC.Reliable);
                 SqlCeParameter disableICC = new SqlCeParameter("@disableICC", monitor.bDisableICC);
                 AppLogger.WriteDebugMessage(this, string.Format("Creating monitor record manufacturer '{0}', name '{1}, serial '{2}', adaptername '{3}', uses EDID '{4}', pnpID '{5}'",
-                                                                                                                                   monitor.Manufacturer, monitor.Name, monitor.SerailNumber, monitor.OsName, monitor.UsingEDID, monitor.PnPID));
+                                                                                                                                   monitor.Manufacturer, monitor.Name, monitor.SerialNumber, monitor.OsName, monitor.UsingEDID, monitor.PnPID));
                 createMonitorCmd.Parameters.Add(name);
                 createMonitorCmd.Parameters.Add(manufacturer);
                 createMonitorCmd.Parameters.Add(serial);
@@ -139,7 +139,7 @@ namespace ClientPlatform.SQLCE_ProfileDB
         private DataTable FindMonitor(IMonitor monitor)
         {
             AppLogger.WriteDebugMessage(this, String.Format("Looking for monitor manufacturer '{0}', name '{1}, serial '{2}', EDID {3}, Adapter {4}",
-                                                             monitor.Manufacturer, monitor.Name, monitor.SerailNumber, monitor.UsingEDID, monitor.OsName));
+                                                             monitor.Manufacturer, monitor.Name, monitor.SerialNumber, monitor.UsingEDID, monitor.OsName));
             // Monitors with a PnP ID are matched by PnP ID and name; without one, by adapter name
             // and name among rows that do not use EDID.
             if (string.IsNullOrWhiteSpace(monitor.PnPID))

@@ -40,7 +40,7 @@ namespace ClientPlatform.WindowsClientPlatform
             UsingEDID = edid != null;
             Name = UsingEDID && edid.Model != "" ? edid.Model : initInfo.CurrentDevice.DeviceString;
             Manufacturer = UsingEDID ? edid.Manufacturer : "";
-            SerailNumber = UsingEDID ? edid.SerialNumber : "";
+            SerialNumber = UsingEDID ? edid.SerialNumber : "";
             PnPID = UsingEDID ? edid.PnPID : "";
 
             _PhysicalMonitor = GetPhysicalMonitor(initInfo.DisplayInfo.hMonitor);
@@ -79,7 +79,7 @@ namespace ClientPlatform.WindowsClientPlatform
         }
 
         public string Manufacturer { get; private set; }
-        public string SerailNumber { get; private set; }
+        public string SerialNumber { get; private set; }
         public string OsName { get; private set; }
         public bool UsingEDID { get; private set; }
         public string PnPID { get; private set; }

@@ -17,7 +17,7 @@ namespace ClientPlatform
         /// </summary>
         string UniqueName { get; }
         string Manufacturer { get; }
-        string SerailNumber { get; }
+        string SerialNumber { get; }
         /// <summary>
         /// The display's name in the operating system, e.g. \\.\DISPLAY1.
         /// </summary>

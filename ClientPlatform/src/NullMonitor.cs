@@ -21,7 +21,7 @@ namespace ClientPlatform
         public string Name { get { return "No Monitor"; } }
         public string UniqueName { get { return Name; } }
         public string Manufacturer { get { return ""; } }
-        public string SerailNumber { get { return ""; } }
+        public string SerialNumber { get { return ""; } }
         public string OsName { get { return ""; } }
         public bool UsingEDID { get { return false; } }
         public string PnPID { get { return ""; } }
